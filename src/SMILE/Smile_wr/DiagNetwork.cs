@@ -1,0 +1,155 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Smile {
+public partial class DiagNetwork : IDisposable {
+  public virtual void Dispose() {
+    unsafe {
+      DIAG_network* backup = diagnet;
+      if (backup != null) {
+	DIAG_network.Destruct(backup);
+	NativeHeap.Delete(backup);
+      }
+      diagnet = null;
+    }
+    GC.SuppressFinalize(this);
+  }
+  
+  public static readonly double NotRelevant = 1.1125369292536007E-307;
+  
+  public static readonly double NotAvailable = 8.900295434028806E-308;
+  
+  public enum MultiFaultAlgorithmType {
+    Marginal2 = 129,
+    Marginal1 = 65,
+    DependenceOnlyAll = 36,
+    DependenceOnlyOne = 20,
+    DependenceAtLeastOne = 12,
+    IndependenceOnlyAll = 34,
+    IndependenceOnlyOne = 18,
+    IndependenceAtLeastOne = 10
+  }
+  
+  public MultiFaultAlgorithmType MultiFaultAlgorithm {
+    get {
+      return multiFaultAlgorithm;
+    }
+    set {
+      multiFaultAlgorithm = value;
+    }
+  }
+  
+  public bool DSep {
+    [return: MarshalAs(UnmanagedType.U1)]
+    get {
+      unsafe {
+	return diagnet->DSep;
+      }
+    }
+    [param: MarshalAs(UnmanagedType.U1)]
+    set {
+      unsafe {
+	diagnet->DSep = value;
+      }
+    }
+  }
+  
+  public int GetPursuedFault() {
+    unsafe {
+      return DIAG_network.getPursuedFault(diagnet);
+    }
+  }
+  
+  public int[] GetPursuedFaults() {
+    unsafe {
+      return DSL_intArray.toEA(&diagnet->pursuedFaults.pastedArray);
+    }
+  }
+  
+  public int FindMostLikelyFault() {
+    unsafe {
+      return DIAG_network.findMostLikelyFault(diagnet);
+    }
+  }
+  
+  public String GetFaultNodeId(int faultIndex) {
+    return net.GetNodeId(GetFaultNode(faultIndex));
+  }
+  
+  public int GetFaultIndex(String nodeId, String outcomeId) {
+    return GetFaultIndex(net.ValidateNodeId(nodeId), outcomeId);
+  }
+  
+  public int GetFaultIndex(int nodeHandle, String outcomeId) {
+    return GetFaultIndex(nodeHandle, net.ValidateOutcomeId(nodeHandle, outcomeId));
+  }
+  
+  public int GetFaultIndex(String nodeId, int outcomeIndex) {
+    return GetFaultIndex(net.ValidateNodeId(nodeId), outcomeIndex);
+  }
+  
+  public int GetFaultIndex(int nodeHandle, int outcomeIndex) {
+    unsafe {
+      return DIAG_network.getFaultIndex(diagnet, nodeHandle, outcomeIndex);
+    }
+  }
+  
+  public int UnperformedTestCount {
+    get {
+      unsafe {
+	return diagnet->unperformed.lenght;
+      }
+    }
+  }
+  
+  public int[] GetUnperformedTests() {
+    unsafe {
+      return DSL_intArray.toEA(&diagnet->unperformed.pastedArray);
+    }
+  }
+  
+  public String[] GetUnperformedTestIds() {
+    unsafe {
+      return net.HandlesToIds(&diagnet->unperformed.pastedArray);
+    }
+  }
+  
+  [return: MarshalAs(UnmanagedType.U1)]
+  public bool MandatoriesInstantiated() {
+    unsafe {
+      return DIAG_network.mandatoriesInstantiated(diagnet);
+    }
+  }
+  
+  public void InstantiateObservation(String nodeId, String outcomeId) {
+    InstantiateObservation(net.ValidateNodeId(nodeId), outcomeId);
+  }
+  
+  public void InstantiateObservation(int nodeHandle, String outcomeId) {
+    InstantiateObservation(nodeHandle, net.ValidateOutcomeId(nodeHandle, outcomeId));
+  }
+  
+  public void InstantiateObservation(String nodeId, int outcomeIndex) {
+    InstantiateObservation(net.ValidateNodeId(nodeId), outcomeIndex);
+  }
+  
+  public void ReleaseObservation(String nodeId) {
+    ReleaseObservation(net.ValidateNodeId(nodeId));
+  }
+  
+  public class Results {
+    public Results() {
+    }
+    
+    public TestInfo[] testInfo;
+    
+    public FaultInfo[] faultInfo;
+  }
+  
+  private unsafe DIAG_network* diagnet;
+  
+  private Network net;
+  
+  private MultiFaultAlgorithmType multiFaultAlgorithm;
+}
+}

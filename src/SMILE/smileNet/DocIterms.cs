@@ -1,0 +1,11 @@
+using System.Runtime.InteropServices;
+
+namespace Smile {
+    [StructLayout(LayoutKind.Sequential)]
+    public struct DocItemInfo
+    {
+        public string title;
+        public string path;
+    }
+
+}

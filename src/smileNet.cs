@@ -1,0 +1,1039 @@
+namespace Smile
+{
+  using System;
+  using System.Collections;
+  using System.Collections.Generic;
+  using System.Drawing;
+  using System.Runtime.InteropServices;
+
+  public partial class Network : IDisposable, ICloneable, IEnumerable
+  {
+    // Types of Bayesian algorithms.
+    public enum BayesianAlgorithmType
+    {
+      EpisSampling = 8,
+      AisSampling = 7,
+      BackSampling = 6,
+      HeuristicImportance = 5,
+      SelfImportance = 4,
+      LSampling = 3,
+      Henrion = 1, 
+      Lauritzen = 0
+    }
+    // Types of influence diagram algorithms.
+    public enum InfluenceDiagramAlgorithmType
+    {
+      PolicyEvaluation,
+      FindBestPolicy
+    }
+    // Node types.
+    public enum NodeType
+    {
+      Cpt = 18,
+      TruthTable = 20,
+      NoisyMax = 530,
+      List = 17,
+      Table = 8, 
+      Mau = 136,
+      NoisyAdder = 2066
+    }
+    // Noisy-adder functions.
+    public enum NoisyAdderFunction
+    {
+      Average,
+      SingleFault
+    }
+    // Diagnostic network node types.
+    public enum NodeDiagType
+    {
+      Target,
+      Observation,
+      Auxiliary
+    }
+    // Internal SMILE network.
+    internal unsafe DSL_network* net;
+    // ---------------
+    // Implementation
+    // ---------------
+    // Enable XML format support.
+    public unsafe Network()
+    {
+      if (!Module.IsInitialized)
+      {
+        Module.__crt_dll_initialize();
+        Module.IsInitialized = true;
+      }
+      Module.EnableXdslFormat();
+      DSL_network* memory = (DSL_network*)Module.@new(368U);
+      bool constructed = false;
+      DSL_network* created;
+      try
+      {
+        if (null != memory)
+          created = Module.DSL_network_construct(memory);
+        else
+          created = null;
+        constructed = true;
+      }
+      finally
+      {
+        if (!constructed)
+          Module.delete((void*)memory);
+      }
+      net = created;
+    }
+    // ---------------------------------
+    // Implements the ICloneable method.
+    // ---------------------------------
+    // Makes a deep copy of the network and returns it.
+    public virtual unsafe object Clone()
+    {
+      Network clone = new Network();
+      if (null != this.net) {
+        Module.DSL_network_copyContent(clone.net, this.net);
+      }
+      return clone;
+    }
+    // ---------------------------------------
+    // Implements the IEnumerable interface.
+    // ---------------------------------------
+    // Returns a generic enumerator for the network node handles.
+    public virtual unsafe IEnumerator GetEnumerator()
+    {
+      return new NodeEnumerator(this.net);
+    }
+    // Algorithm for inference in Bayesian networks.
+    public unsafe Network.BayesianAlgorithmType BayesianAlgorithm
+    {
+      get
+      {
+        return (Network.BayesianAlgorithmType)((*(int*)((IntPtr)((void*)this.net) + 172)));
+      }
+      set
+      {
+	Module.DSL_network_setBayesianInferenceAlgorithm(this.net, (int)value);
+      }
+    }
+    // Algorithm for inference in influence diagrams.
+    public unsafe Network.InfluenceDiagramAlgorithmType InfluenceDiagramAlgorithm
+    {
+      get
+      {
+        return (Network.InfluenceDiagramAlgorithmType)((*(int*)((IntPtr)((void*)this.net) + 176)));
+      }
+      set
+      {
+	Module.DSL_network_setIDAlgorithm(this.net, (int)value);
+      }
+    }
+    // Network ID.
+    public unsafe string Id
+    {
+      get
+      {
+	return new string((sbyte*)((*(int*)((IntPtr)Module.DSL_network_GetNetworkHeader(net) + 8))));
+      }
+    }
+    // Network name.
+    public unsafe string Name
+    {
+      get
+      {
+	return new string((sbyte*)((*(int*)((IntPtr)Module.DSL_network_GetNetworkHeader(net) + 12))));
+      }
+    }
+    // Network description.
+    public unsafe string Description
+    {
+      get
+      {
+	return new string((sbyte*)((*(int*)((IntPtr)Module.DSL_network_GetNetworkHeader(net) + 16))));
+      }
+    }
+    // Number of nodes in the network.
+    public unsafe int NodeCount
+    {
+      get
+      {
+	return *(int*)((IntPtr)net + 156);
+      }
+    }
+    
+    // Enables indexing of Network objects by node handle, returning the node ID.
+    [System.Runtime.CompilerServices.IndexerName("Node")]
+    public string this[int handle]
+    {
+      get
+      {
+	return GetNodeId(handle);
+      }
+    }
+
+    // --------------
+    // Implementation
+    // --------------
+    // Network update.
+    public unsafe bool UpdateBeliefs()
+    {
+      int value = Module.DSL_network_updateBeliefs(net);
+      bool ret = false;
+      if (0 == value)
+	ret = true;
+      return ret;
+    }
+    public unsafe UserProperty[] GetUserProperties()
+    {
+      DSL_userProperties *props = (DSL_userProperties *)((IntPtr)net + 28);
+      return Module.SWIG_propsToArray(props);
+    }
+    public unsafe void SetUserProperties(UserProperty[] props)
+    {
+      DSL_userProperties *propsPtr = (DSL_userProperties *)((IntPtr)net + 28);
+      Module.SWIG_arrayToProps(props, propsPtr);
+    }
+    // Returns the handle of the first node in the network.
+    public unsafe int GetFirstNode()
+    {
+      return Module.DSL_network_findFirstNode(net);
+    }
+    // Returns the handle of the node following the one with the specified handle.
+    public unsafe int GetNextNode(int nodeHandle)
+    {
+      return Module.DSL_network_findNextNode(net, nodeHandle);
+    }
+    // Returns the handle of the node with the specified ID.
+    public int GetNode(string nodeId)
+    {
+      return ValidateNodeId(nodeId);
+    }
+    public NodeType GetNodeType(string nodeId)
+    {
+      return GetNodeType(ValidateNodeId(nodeId));
+    }
+    // Adds new node of the given type and returns its handle.
+    public unsafe int AddNode(NodeType nodeType)
+    {
+      return AddNodeHelper((int)nodeType, 0);
+    }
+    // Adds arcs between nodes.
+    public void AddArc(string parentId, string childId)
+    {
+      AddArc(ValidateNodeId(parentId), ValidateNodeId(childId));
+    }
+    public void AddOutcome(string nodeId, string outcomeId)
+    {
+      AddOutcome(ValidateNodeId(nodeId), outcomeId);
+    }
+    public void InsertOutcome(string nodeId, int position, string outcomeId)
+    {
+      InsertOutcome(ValidateNodeId(nodeId), position, outcomeId);
+    }
+    // Deletes outcomes of discrete nodes.
+    public void DeleteOutcome(string nodeId, string outcomeId)
+    {
+      DeleteOutcome(ValidateNodeId(nodeId), outcomeId);
+    }
+    public void DeleteOutcome(int nodeHandle, string outcomeId)
+    {
+      DeleteOutcome(nodeHandle, ValidateOutcomeId(nodeHandle, outcomeId));
+    }
+    public void DeleteOutcome(string nodeId, int outcomeIndex)
+    {
+      DeleteOutcome(ValidateNodeId(nodeId), outcomeIndex);
+    }
+    // Deletes node.
+    public unsafe void DeleteNode(int nodeHandle)
+    {
+      ValidateNodeHandle(nodeHandle);
+      Module.DSL_network_removeNodeFromMaps(net, nodeHandle);
+    }
+    public void DeleteNode(string nodeId)
+    {
+      DeleteNode(ValidateNodeId(nodeId));
+    }
+    // Deletes link.
+    public void DeleteArc(string parentId, string childId)
+    {
+      DeleteArc(ValidateNodeId(parentId), ValidateNodeId(childId));
+    }
+    // Returns handles of the given node's parents.
+    public unsafe int[] GetParents(int nodeHandle)
+    {
+      ValidateNodeHandle(nodeHandle);
+      DSL_intArray *parents = Module.DSL_network_getParents(net, nodeHandle, 0);
+      return Module.SWIG_arrayToInt32(parents);
+    }
+    public int[] GetParents(string nodeId)
+    {
+      return GetParents(ValidateNodeId(nodeId));
+    }
+    // Returns string IDs of the given node's parents.
+    public unsafe string[] GetParentIds(int nodeHandle)
+    {
+      ValidateNodeHandle(nodeHandle);
+      DSL_intArray* parents = Module.DSL_network_getParents(net, nodeHandle, 0);
+      return HandlesToIds(parents);
+    }
+    public string[] GetParentIds(string nodeId)
+    {
+      return GetParentIds(ValidateNodeId(nodeId));
+    }
+    // Returns handles of the given node's children.
+    public unsafe int[] GetChildren(int nodeHandle)
+    {
+      ValidateNodeHandle(nodeHandle);
+      DSL_intArray* children = Module.DSL_network_getChildren(net, nodeHandle, 0);
+      return Module.SWIG_arrayToInt32(children);
+    }
+    public int[] GetChildren(string nodeId)
+    {
+      return GetChildren(ValidateNodeId(nodeId));
+    }
+    // Returns string IDs of the given node's children.
+    public unsafe string[] GetChildIds(int nodeHandle)
+    {
+      ValidateNodeHandle(nodeHandle);
+      DSL_intArray* children = Module.DSL_network_getChildren(net, nodeHandle, 0);
+      return HandlesToIds(children);
+    }
+    public string[] GetChildIds(string nodeId)
+    {
+      return GetChildIds(ValidateNodeId(nodeId));
+    }
+    // Returns the name of the node.
+    public string GetNodeName(string nodeId)
+    {
+      return GetNodeName(ValidateNodeId(nodeId));
+    }
+    // Changes node ID.
+    public void SetNodeId(string oldId, string newId)
+    {
+      SetNodeId(ValidateNodeId(oldId), newId);
+    }
+    // Changes node name.
+    public void SetNodeName(string nodeId, string name)
+    {
+      SetNodeName(ValidateNodeId(nodeId), name);
+    }
+    // Returns a struct with all the user properties of the node.
+    public UserProperty[] GetNodeUserProperties(string nodeId)
+    {
+      return GetNodeUserProperties(ValidateNodeId(nodeId));
+    }
+    public unsafe UserProperty[] GetNodeUserProperties(int handle)
+    {
+      DSL_node *node = ValidateNodeHandle(handle);
+      DSL_userProperties *props = (DSL_userProperties *)((IntPtr)(*(int *)((IntPtr)node + 8)) + 88);
+      return Module.SWIG_propsToArray(props);
+    }
+    // Sets all the user properties for the node.
+    public void SetNodeUserProperties(string nodeId, UserProperty[] props)
+    {
+      SetNodeUserProperties(ValidateNodeId(nodeId), props);
+    }
+    public unsafe void SetNodeUserProperties(int handle, UserProperty[] props)
+    {
+      DSL_node* node = ValidateNodeHandle(handle);
+      DSL_userProperties* nodeProps = (DSL_userProperties*)((IntPtr)(*(int *)((IntPtr)node + 8)) + 88);
+      Module.SWIG_arrayToProps(props, nodeProps);
+    }
+    // Returns the node description.
+    public string GetNodeDescription(string nodeId)
+    {
+      return GetNodeDescription(ValidateNodeId(nodeId));
+    }
+    // Sets the node description.
+    public void SetNodeDescription(string nodeId, string description)
+    {
+      SetNodeDescription(ValidateNodeId(nodeId), description);
+    }
+    // Returns the given node's documentation.
+    public DocItemInfo[] GetNodeDocumentation(string nodeId)
+    {
+      return GetNodeDocumentation(ValidateNodeId(nodeId));
+    }
+    public unsafe DocItemInfo[] GetNodeDocumentation(int nodeHandle)
+    {
+      DSL_node* nodePtr = ValidateNodeHandle(nodeHandle);
+      DSL_stringArray* documentation = (DSL_stringArray*)((IntPtr)(*(int*)((IntPtr)nodePtr + 8)) + 148);
+      return Module.SWIG_descArrayToSmile(documentation);
+    }
+    // Sets the node documentation.
+    public void SetNodeDocumentation(string nodeId, DocItemInfo[] documentation)
+    {
+      SetNodeDocumentation(ValidateNodeId(nodeId), documentation);
+    }
+    public unsafe void SetNodeDocumentation(int nodeHandle, DocItemInfo[] documentation)
+    {
+      DSL_node* nodePtr = ValidateNodeHandle(nodeHandle);
+      DSL_stringArray* nodeDocs = (DSL_stringArray*)((IntPtr)(*(int*)((IntPtr)nodePtr + 8)) + 148);
+      Module.SWIG_smileDocsToDesc(documentation, nodeDocs);
+    }
+    // Returns node definition.
+    public double[] GetNodeDefinition(string nodeId)
+    {
+      return GetNodeDefinition(ValidateNodeId(nodeId));
+    }
+    // Sets node definition.
+    public void SetNodeDefinition(string nodeId, double[] definition)
+    {
+      SetNodeDefinition(ValidateNodeId(nodeId), definition);
+    }
+    // Returns the strengths of the interactions between the noisy node and the given parent node.
+    public int[] GetNoisyParentStrengths(string nodeId, string parentId)
+    {
+      return GetNoisyParentStrengths(ValidateNodeId(nodeId), parentId);
+    }
+    public int[] GetNoisyParentStrengths(int nodeHandle, string parentId)
+    {
+      return GetNoisyParentStrengths(nodeHandle, ValidateParentId(nodeHandle, parentId));
+    }
+    public int[] GetNoisyParentStrengths(string nodeId, int parentIndex)
+    {
+      return GetNoisyParentStrengths(ValidateNodeId(nodeId), parentIndex);
+    }
+    // Sets the strengths of the interactions between the noisy node and the given parent node.
+    public void SetNoisyParentStrengths(string nodeId, string parentId, int[] strengths)
+    {
+      SetNoisyParentStrengths(ValidateNodeId(nodeId), parentId, strengths);
+    }
+    public void SetNoisyParentStrengths(int nodeHandle, string parentId, int[] strengths)
+    {
+      SetNoisyParentStrengths(nodeHandle, ValidateParentId(nodeHandle, parentId), strengths);
+    }
+    public void SetNoisyParentStrengths(string nodeId, int parentIndex, int[] strengths)
+    {
+      SetNoisyParentStrengths(ValidateNodeId(nodeId), parentIndex, strengths);
+    }
+    // Returns noisy-adder function.
+    public NoisyAdderFunction GetNoisyAdderFunction(string nodeId)
+    {
+      return GetNoisyAdderFunction(ValidateNodeId(nodeId));
+    }
+    public unsafe NoisyAdderFunction GetNoisyAdderFunction(int nodeHandle)
+    {
+      return (Network.NoisyAdderFunction)(*(int*)((IntPtr)GetNoisyAdderDef(nodeHandle) + 424));
+    }
+    // Sets noisy-adder function.
+    public void SetNoisyAdderFunction(string nodeId, NoisyAdderFunction function)
+    {
+      SetNoisyAdderFunction(ValidateNodeId(nodeId), function);
+    }
+    // Returns the distinguished outcomes of the noisy node.
+    public int GetNoisyDistinguishedOutcome(string nodeId)
+    {
+      return GetNoisyDistinguishedOutcome(ValidateNodeId(nodeId));
+    }
+    public unsafe int GetNoisyDistinguishedOutcome(int nodeHandle)
+    {
+      return *(int*)((IntPtr)GetNoisyAdderDef(nodeHandle) + 328);
+    }
+    public string GetNoisyDistinguishedOutcomeId(string nodeId)
+    {
+      return GetNoisyDistinguishedOutcomeId(ValidateNodeId(nodeId));
+    }
+    public string GetNoisyDistinguishedOutcomeId(int nodeHandle)
+    {
+      return GetOutcomeId(nodeHandle, GetNoisyDistinguishedOutcome(nodeHandle));
+    }
+    // Sets the distinguished outcomes of the noisy node.
+    public void SetNoisyDistinguishedOutcome(string nodeId, string outcomeId)
+    {
+      SetNoisyDistinguishedOutcome(ValidateNodeId(nodeId), outcomeId);
+    }
+    public void SetNoisyDistinguishedOutcome(string nodeId, int outcomeIndex)
+    {
+      SetNoisyDistinguishedOutcome(ValidateNodeId(nodeId), outcomeIndex);
+    }
+    public void SetNoisyDistinguishedOutcome(int nodeHandle, string outcomeId)
+    {
+      SetNoisyDistinguishedOutcome(nodeHandle, ValidateOutcomeId(nodeHandle, outcomeId));
+    }
+    // Returns the distinguished outcome of parent nodes.
+    public int GetNoisyParentDistinguishedOutcome(string nodeId, int parentIndex)
+    {
+      return GetNoisyParentDistinguishedOutcome(ValidateNodeId(nodeId), parentIndex);
+    }
+    public int GetNoisyParentDistinguishedOutcome(string nodeId, string parentId)
+    {
+      return GetNoisyParentDistinguishedOutcome(ValidateNodeId(nodeId), parentId);
+    }
+    public int GetNoisyParentDistinguishedOutcome(int nodeHandle, string parentId)
+    {
+      return GetNoisyParentDistinguishedOutcome(nodeHandle, ValidateParentId(nodeHandle, parentId));
+    }
+    public string GetNoisyParentDistinguishedOutcomeId(string nodeId, int parentIndex)
+    {
+      return GetNoisyParentDistinguishedOutcomeId(ValidateNodeId(nodeId), parentIndex);
+    }
+    public string GetNoisyParentDistinguishedOutcomeId(string nodeId, string parentId)
+    {
+      return GetNoisyParentDistinguishedOutcomeId(ValidateNodeId(nodeId), parentId);
+    }
+    public string GetNoisyParentDistinguishedOutcomeId(int nodeHandle, string parentId)
+    {
+      return GetNoisyParentDistinguishedOutcomeId(nodeHandle, ValidateParentId(nodeHandle, parentId));
+    }
+    // Sets distinguished outcomes of parent nodes.
+    public void SetNoisyParentDistinguishedOutcome(string nodeId, string parentId, string parentOutcomeId)
+    {
+      SetNoisyParentDistinguishedOutcome(ValidateNodeId(nodeId), parentId, parentOutcomeId);
+    }
+    public void SetNoisyParentDistinguishedOutcome(string nodeId, int parentIndex, string parentOutcomeId)
+    {
+      SetNoisyParentDistinguishedOutcome(ValidateNodeId(nodeId), parentIndex, parentOutcomeId);
+    }
+    public void SetNoisyParentDistinguishedOutcome(int nodeHandle, string parentId, string parentOutcomeId)
+    {
+      SetNoisyParentDistinguishedOutcome(nodeHandle, ValidateParentId(nodeHandle, parentId), parentOutcomeId);
+    }
+    public void SetNoisyParentDistinguishedOutcome(string nodeId, string parentId, int parentOutcomeIndex)
+    {
+      SetNoisyParentDistinguishedOutcome(ValidateNodeId(nodeId), parentId, parentOutcomeIndex);
+    }
+    public void SetNoisyParentDistinguishedOutcome(int nodeHandle, int parentIndex, string parentOutcomeId)
+    {
+      SetNoisyParentDistinguishedOutcome(nodeHandle, parentIndex,
+      ValidateOutcomeId(ValidateParentIndex(nodeHandle, parentIndex), parentOutcomeId));
+    }
+    public void SetNoisyParentDistinguishedOutcome(int nodeHandle, string parentId, int parentOutcomeIndex)
+    {
+      SetNoisyParentDistinguishedOutcome(nodeHandle, ValidateParentId(nodeHandle, parentId), parentOutcomeIndex);
+    }
+    public void SetNoisyParentDistinguishedOutcome(string nodeHandle, int parentIndex, int parentOutcomeIndex)
+    {
+      SetNoisyParentDistinguishedOutcome(ValidateNodeId(nodeHandle), parentIndex, parentOutcomeIndex);
+    }
+    // Returns the weight of a parent node.
+    public double GetNoisyParentWeight(string nodeId, string parentId)
+    {
+      return GetNoisyParentWeight(ValidateNodeId(nodeId), parentId);
+    }
+    public double GetNoisyParentWeight(int nodeHandle, string parentId)
+    {
+      return GetNoisyParentWeight(nodeHandle, ValidateParentId(nodeHandle, parentId));
+    }
+    public double GetNoisyParentWeight(string nodeId, int parentIndex)
+    {
+      return GetNoisyParentWeight(ValidateNodeId(nodeId), parentIndex);
+    }
+    // Sets the weight of a parent node.
+    public void SetNoisyParentWeight(string nodeId, string parentId, double weight)
+    {
+      SetNoisyParentWeight(ValidateNodeId(nodeId), parentId, weight);
+    }
+    public void SetNoisyParentWeight(int nodeHandle, string parentId, double weight)
+    {
+      SetNoisyParentWeight(nodeHandle, ValidateParentId(nodeHandle, parentId), weight);
+    }
+    public void SetNoisyParentWeight(string nodeId, int parentIndex, double weight)
+    {
+      SetNoisyParentWeight(ValidateNodeId(nodeId), parentIndex, weight);
+    }
+    // Returns whether the node value is valid.
+    public bool IsValueValid(string nodeId)
+    {
+      return IsValueValid(ValidateNodeId(nodeId));
+    }
+    // Returns the handles to nodes indexing node value.
+    public int[] GetValueIndexingParents(string nodeId)
+    {
+      return GetValueIndexingParents(ValidateNodeId(nodeId));
+    }
+    public unsafe int[] GetValueIndexingParents(int nodeHandle)
+    {
+      DSL_node* node = ValidateNodeHandle(nodeHandle);
+      DSL_nodeValue* nodeValue = (DSL_nodeValue*)(*(int*)((IntPtr)node + 16));
+      DSL_intArray* parents = (DSL_intArray*)((IntPtr)nodeValue + 20);
+      return Module.SWIG_arrayToInt32(parents);
+    }
+    // Returns the IDs of nodes indexing node value.
+    public string[] GetValueIndexingParentIds(string nodeId)
+    {
+      return GetValueIndexingParentIds(ValidateNodeId(nodeId));
+    }
+    public unsafe string[] GetValueIndexingParentIds(int nodeHandle)
+    {
+      DSL_node* nodePtr = ValidateNodeHandle(nodeHandle);
+      DSL_nodeValue* nodeValue = (DSL_nodeValue*)(*(int*)((IntPtr)nodePtr + 16));
+      DSL_intArray* parentHandles = (DSL_intArray*)((IntPtr)nodeValue + 20);
+      return HandlesToIds(parentHandles);
+    }
+    // Returns the node value.
+    public double[] GetNodeValue(string nodeId)
+    {
+      return GetNodeValue(ValidateNodeId(nodeId));
+    }
+
+    public unsafe void ClearAllTargets()
+    {
+      Module.DSL_network_clearAllTargets(net);
+    }
+    // Marks the given node as (non)target.
+    public void SetTarget(string nodeId, [MarshalAs(UnmanagedType.U1)] bool target)
+    {
+      SetTarget(ValidateNodeId(nodeId), target);
+    }
+    public bool IsTarget(string nodeId)
+    {
+      return IsTarget(ValidateNodeId(nodeId));
+    }
+    // Return whether the given node is marked as target.
+    public unsafe bool IsTarget(int nodeHandle)
+    {
+      ValidateNodeHandle(nodeHandle);
+      return 0 != Module.DSL_network_isTarget(net, nodeHandle);
+    }
+    public unsafe void ClearAllEvidence()
+    {
+      Module.DSL_network_clearAllEvidence(net);
+    }
+    public void ClearEvidence(string nodeId)
+    {
+      ClearEvidence(ValidateNodeId(nodeId));
+    }
+    public bool IsEvidence(string nodeId)
+    {
+      return IsEvidence(ValidateNodeId(nodeId));
+    }
+    public void SetEvidence(string nodeId, string outcomeId)
+    {
+      SetEvidence(ValidateNodeId(nodeId), outcomeId);
+    }
+    public void SetEvidence(int nodeHandle, string outcomeId)
+    {
+      SetEvidence(nodeHandle, ValidateOutcomeId(nodeHandle, outcomeId));
+    }
+    public void SetEvidence(string nodeId, int outcomeIndex)
+    {
+      SetEvidence(ValidateNodeId(nodeId), outcomeIndex);
+    }
+    // Returns the observed outcome index.
+    public int GetEvidence(string nodeId)
+    {
+      return GetEvidence(ValidateNodeId(nodeId));
+    }
+    public string GetEvidenceId(int nodeHandle)
+    {
+      return GetOutcomeId(nodeHandle, GetEvidence(nodeHandle));
+    }
+    public string GetEvidenceId(string nodeId)
+    {
+      return GetOutcomeId(nodeId, GetEvidence(nodeId));
+    }
+    public void ControlValue(string nodeId, string outcomeId)
+    {
+      ControlValue(ValidateNodeId(nodeId), outcomeId);
+    }
+    public void ControlValue(int nodeHandle, string outcomeId)
+    {
+      ControlValue(nodeHandle, ValidateOutcomeId(nodeHandle, outcomeId));
+    }
+    public void ControlValue(string nodeId, int outcomeIndex)
+    {
+      ControlValue(ValidateNodeId(nodeId), outcomeIndex);
+    }
+    // Returns index of outcome considered true.
+    public int GetControlledValue(string nodeId)
+    {
+      return GetControlledValue(ValidateNodeId(nodeId));
+    }
+    public string GetControlledValueId(int nodeHandle)
+    {
+      return GetOutcomeId(nodeHandle, GetControlledValue(nodeHandle));
+    }
+    public string GetControlledValueId(string nodeId)
+    {
+      return GetOutcomeId(nodeId, GetControlledValue(nodeId));
+    }
+    // Checks if user has set outcome considered to be true.
+    public unsafe bool IsControlled(int nodeHandle)
+    {
+      int flags = *(int*)((IntPtr)ValidateBeliefVector(nodeHandle) + 16);
+      return 0 != (flags & 8) && (0 != (flags & 1) || 0 != (flags & 4));
+    }
+    public bool IsControlled(string nodeId)
+    {
+      return IsControlled(ValidateNodeId(nodeId));
+    }
+    public unsafe bool IsControllable(int nodeHandle)
+    {
+      return Module.SWIG_IsControllable(ValidateBeliefVector(nodeHandle));
+    }
+    public bool IsControllable(string nodeId)
+    {
+      return IsControllable(ValidateNodeId(nodeId));
+    }
+    public void ClearControlledValue(string nodeId)
+    {
+      ClearControlledValue(ValidateNodeId(nodeId));
+    }
+    // Returns the ID of an outcome.
+    public string GetOutcomeId(string nodeId, int outcomeIndex)
+    {
+      return GetOutcomeId(ValidateNodeId(nodeId), outcomeIndex);
+    }
+    // Sets the ID of an outcomes
+    public void SetOutcomeId(string nodeId, int outcomeIndex, string id)
+    {
+      SetOutcomeId(ValidateNodeId(nodeId), outcomeIndex, id);
+    }
+    // Returns the IDs of outcomes of the given discrete node.
+    public string[] GetOutcomeIds(string nodeId)
+    {
+      return GetOutcomeIds(ValidateNodeId(nodeId));
+    }
+    // Returns the number of outcomes of the given discrete node.
+    public int GetOutcomeCount(string nodeId)
+    {
+      return GetOutcomeCount(ValidateNodeId(nodeId));
+    }
+    public Rectangle GetNodePosition(string nodeId)
+    {
+      return GetNodePosition(ValidateNodeId(nodeId));
+    }
+    public unsafe Rectangle GetNodePosition(int nodeHandle)
+    {
+      DSL_node *node = ValidateNodeHandle(nodeHandle);
+      int *rect = (int *)((IntPtr)(*(int *)((IntPtr)node + 8)) + 36);
+      int width = rect[4], height = rect[5];
+      return new Rectangle(rect[2] - width / 2, rect[3] - height / 2, width, height);
+    }
+    public unsafe void SetNodePosition(sbyte *nodeId, Rectangle rect)
+    {
+      SetNodePosition(ValidateNodeId(new string(nodeId)),
+        (int)rect.X, (int)rect.Y, (int)rect.Width, (int)rect.Height);
+    }
+    public void SetNodePosition(int nodeHandle, Rectangle rect)
+    {
+      SetNodePosition(nodeHandle, 
+        (int)rect.X, (int)rect.Y, (int)rect.Width, (int)rect.Height);
+    }
+    public void SetNodePosition(string nodeId, int x, int y, int width, int height)
+    {
+      SetNodePosition(ValidateNodeId(nodeId), x, y, width, height);
+    }
+    public unsafe void SetNodePosition(int nodeHandle, int x, int y, int width, int height)
+    {
+      DSL_node* nodePtr = ValidateNodeHandle(nodeHandle);
+      int* rect = (int *)((IntPtr)(*(int *)((IntPtr)nodePtr + 8)) + 36);
+      rect[4] = width;
+      rect[5] = height;
+      rect[2] = x + width / 2;
+      rect[3] = y + height / 2;
+    }
+    public Color GetNodeBgColor(string nodeId)
+    {
+      return GetNodeBgColor(ValidateNodeId(nodeId));
+    }
+    public unsafe Color GetNodeBgColor(int nodeHandle)
+    {
+      return _GetScrInfoColor(nodeHandle, (int *)(12 + 20));
+    }
+    public Color GetNodeTextColor(string nodeId)
+    {
+      return GetNodeTextColor(ValidateNodeId(nodeId));
+    }
+    public unsafe Color GetNodeTextColor(int nodeHandle)
+    {
+      return _GetScrInfoColor(nodeHandle, (int *)(24 + 20));
+    }
+    public Color GetNodeBorderColor(string nodeId)
+    {
+      return GetNodeBorderColor(ValidateNodeId(nodeId));
+    }
+    public unsafe Color GetNodeBorderColor(int nodeHandle)
+    {
+      return _GetScrInfoColor(nodeHandle, (int *)(32 + 20));
+    }
+    public int GetNodeBorderWidth(string nodeId)
+    {
+      return GetNodeBorderWidth(ValidateNodeId(nodeId));
+    }
+    public unsafe int GetNodeBorderWidth(int nodeHandle)
+    {
+      return *_NodeScrInfoRef(nodeHandle, (int *)(48));
+    }
+    public void SetNodeBgColor(string nodeId, Color color)
+    {
+      Color color1 = color;
+      SetNodeBgColor(ValidateNodeId(nodeId), color1);
+    }
+    public unsafe void SetNodeBgColor(int nodeHandle, Color color)
+    {
+      Color color1 = color;
+      _SetScrInfoColor(nodeHandle, (int *)(12 + 20), color1);
+    }
+    public void SetNodeTextColor(string nodeId, Color color)
+    {	
+      Color color1 = color;
+      SetNodeTextColor(ValidateNodeId(nodeId), color1);
+    }
+    public unsafe void SetNodeTextColor(int nodeHandle, Color color)
+    {
+      Color color1 = color;
+      _SetScrInfoColor(nodeHandle, (int *)(24 + 20), color1);
+    }
+    public void SetNodeBorderColor(string nodeId, Color color)
+    {
+      Color color1 = color;
+      SetNodeBorderColor(ValidateNodeId(nodeId), color1);
+    }
+    public unsafe void SetNodeBorderColor(int nodeHandle, Color color)
+    {
+      Color color1 = color;
+      _SetScrInfoColor(nodeHandle, (int *)(32 + 20), color1);
+    }
+    public void SetNodeBorderWidth(string nodeId, int width)
+    {
+      SetNodeBorderWidth(ValidateNodeId(nodeId), width);
+    }
+    public unsafe void SetNodeBorderWidth(int nodeHandle, int width)
+    {
+      *_NodeScrInfoRef(nodeHandle, (int *)(48)) = width;
+    }
+    public NodeDiagType GetNodeDiagType(string nodeId)
+    {
+      return GetNodeDiagType(ValidateNodeId(nodeId));
+    }
+    public void SetNodeDiagType(string nodeId, NodeDiagType diagType)
+    {
+      SetNodeDiagType(ValidateNodeId(nodeId), diagType);
+    }
+    public string GetNodeQuestion(string nodeId)
+    {
+      return GetNodeQuestion(ValidateNodeId(nodeId));
+    }
+    public void SetNodeQuestion(string nodeId, string question)
+    {
+      SetNodeQuestion(ValidateNodeId(nodeId), question);
+    }
+    public DocItemInfo[] GetOutcomeDocumentation(int nodeHandle, string outcomeId)
+    {
+      return GetOutcomeDocumentation(nodeHandle, ValidateOutcomeId(nodeHandle, outcomeId));
+    }
+    public DocItemInfo[] GetOutcomeDocumentation(string nodeId, string outcomeId)
+    {
+      return GetOutcomeDocumentation(ValidateNodeId(nodeId), outcomeId);
+    }
+    public DocItemInfo[] GetOutcomeDocumentation(string nodeId, int outcomeIndex)
+    {
+      return GetOutcomeDocumentation(ValidateNodeId(nodeId), outcomeIndex);
+    }
+    public unsafe DocItemInfo[] GetOutcomeDocumentation(int nodeHandle, int outcomeIndex)
+    {
+      DSL_extraDefinition* def = GetExtraDef(nodeHandle);
+      ValidateOutcomeIndex(nodeHandle, outcomeIndex);
+      return Module.SWIG_descArrayToSmile(Module.DSL_extraDefinition_getOutcomeDesc(def, outcomeIndex));
+    }
+    public void SetOutcomeDocumentation(string nodeId, int outcomeIndex, DocItemInfo[] documentation)
+    {
+      SetOutcomeDocumentation(ValidateNodeId(nodeId), outcomeIndex, documentation);
+    }
+    public void SetOutcomeDocumentation(string nodeId, string outcomeId, DocItemInfo[] documentation)
+    {
+      SetOutcomeDocumentation(ValidateNodeId(nodeId), outcomeId, documentation);
+    }
+    public void SetOutcomeDocumentation(int nodeHandle, string outcomeId, DocItemInfo[] documentation)
+    {
+      SetOutcomeDocumentation(nodeHandle, ValidateOutcomeId(nodeHandle, outcomeId), documentation);
+    }
+    public unsafe void SetOutcomeDocumentation(int nodeHandle, int outcomeIndex, DocItemInfo[] documentation)
+    {
+      DSL_extraDefinition* def = GetExtraDef(nodeHandle);
+      ValidateOutcomeIndex(nodeHandle, outcomeIndex);
+      Module.SWIG_smileDocsToDesc(documentation, Module.DSL_extraDefinition_getOutcomeDesc(def, outcomeIndex));
+    }
+    public string GetOutcomeFix(string nodeId, string outcomeId)
+    {
+      return GetOutcomeFix(ValidateNodeId(nodeId), outcomeId);
+    }
+    public string GetOutcomeFix(int nodeHandle, string outcomeId)
+    {
+      return GetOutcomeFix(nodeHandle, ValidateOutcomeId(nodeHandle, outcomeId));
+    }
+    public string GetOutcomeFix(string nodeId, int outcomeIndex)
+    {
+      return GetOutcomeFix(ValidateNodeId(nodeId), outcomeIndex);
+    }
+    public unsafe string GetOutcomeFix(int nodeHandle, int outcomeIndex)
+    {
+      DSL_extraDefinition* def = GetExtraDef(nodeHandle);
+      ValidateOutcomeIndex(nodeHandle, outcomeIndex);
+     return new string(Module.DSL_extraDefinition_getOutcomeFix(def, outcomeIndex));
+    }
+    public void SetOutcomeFix(string nodeId, string outcomeId, string treatment)
+    {
+      SetOutcomeFix(ValidateNodeId(nodeId), outcomeId, treatment);
+    }
+    public void SetOutcomeFix(int nodeHandle, string outcomeId, string treatment)
+    {
+      SetOutcomeFix(nodeHandle, ValidateOutcomeId(nodeHandle, outcomeId), treatment);
+    }
+    public void SetOutcomeFix(string nodeId, int outcomeIndex, string treatment)
+    {
+      SetOutcomeFix(ValidateNodeId(nodeId), outcomeIndex, treatment);
+    }
+    public string GetOutcomeDescription(string nodeId, string outcomeId)
+    {
+      return GetOutcomeDescription(ValidateNodeId(nodeId), outcomeId);
+    }
+    public string GetOutcomeDescription(int nodeHandle, string outcomeId)
+    {
+      return GetOutcomeDescription(nodeHandle, ValidateOutcomeId(nodeHandle, outcomeId));
+    }
+    public string GetOutcomeDescription(string nodeId, int outcomeIndex)
+    {
+      return GetOutcomeDescription(ValidateNodeId(nodeId), outcomeIndex);
+    }
+    public unsafe string GetOutcomeDescription(int nodeHandle, int outcomeIndex)
+    {
+      DSL_extraDefinition* def = GetExtraDef(nodeHandle);
+      ValidateOutcomeIndex(nodeHandle, outcomeIndex);
+      return new string(Module.DSL_extraDefinition_getDescription(def, outcomeIndex));
+    }
+    public void SetOutcomeDescription(string nodeId, string outcomeId, string description)
+    {
+      SetOutcomeDescription(ValidateNodeId(nodeId), outcomeId, description);
+    }
+    public void SetOutcomeDescription(int nodeHandle, string outcomeId, string description)
+    {
+      SetOutcomeDescription(nodeHandle, ValidateOutcomeId(nodeHandle, outcomeId), description);
+    }
+    public void SetOutcomeDescription(string nodeId, int outcomeIndex, string description)
+    {
+      SetOutcomeDescription(ValidateNodeId(nodeId), outcomeIndex, description);
+    }
+    public string GetOutcomeLabel(string nodeId, string outcomeId)
+    {
+      return GetOutcomeLabel(ValidateNodeId(nodeId), outcomeId);
+    }
+    public string GetOutcomeLabel(int nodeHandle, string outcomeId)
+    {
+      return GetOutcomeLabel(nodeHandle, ValidateOutcomeId(nodeHandle, outcomeId));
+    }
+    public string GetOutcomeLabel(string nodeId, int outcomeIndex)
+    {
+      return GetOutcomeLabel(ValidateNodeId(nodeId), outcomeIndex);
+    }
+    public unsafe string GetOutcomeLabel(int nodeHandle, int outcomeIndex)
+    {
+      DSL_extraDefinition* def = GetExtraDef(nodeHandle);
+      ValidateOutcomeIndex(nodeHandle, outcomeIndex);
+      return new string(Module.SWIG_indexStringArray((DSL_stringArray*)Module.DSL_extraDefinition_getState(def), outcomeIndex));
+    }
+    public bool SetOutcomeLabel(string nodeId, string outcomeId, string label)
+    {
+      return SetOutcomeLabel(ValidateNodeId(nodeId), outcomeId, label);
+    }
+    public bool SetOutcomeLabel(int nodeHandle, string outcomeId, string label)
+    {
+      return SetOutcomeLabel(nodeHandle, ValidateOutcomeId(nodeHandle, outcomeId), label);
+    }
+    public bool SetOutcomeLabel(string nodeId, int outcomeIndex, string label)
+    {
+      return SetOutcomeLabel(ValidateNodeId(nodeId), outcomeIndex, label);
+    }
+    public bool IsFaultOutcome(string nodeId, string outcomeId)
+    {
+      return IsFaultOutcome(ValidateNodeId(nodeId), outcomeId);
+    }
+    public bool IsFaultOutcome(int nodeHandle, string outcomeId)
+    {
+      return IsFaultOutcome(nodeHandle, ValidateOutcomeId(nodeHandle, outcomeId));
+    }
+    public bool IsFaultOutcome(string nodeId, int outcomeIndex)
+    {
+      return IsFaultOutcome(ValidateNodeId(nodeId), outcomeIndex);
+    }
+    public unsafe bool IsFaultOutcome(int nodeHandle, int outcomeIndex)
+    {
+      DSL_extraDefinition* def = GetExtraDef(nodeHandle);
+      ValidateOutcomeIndex(nodeHandle, outcomeIndex);
+      return 0 != Module.DSL_extraDefinition_getFaultState(def, outcomeIndex);
+    }
+    public void SetFaultOutcome(string nodeId, string outcomeId, [MarshalAs(UnmanagedType.U1)] bool fault)
+    {
+      SetFaultOutcome(ValidateNodeId(nodeId), outcomeId, fault);
+    }
+    public void SetFaultOutcome(int nodeHandle, string outcomeId, [MarshalAs(UnmanagedType.U1)] bool fault)
+    {
+      SetFaultOutcome(nodeHandle, ValidateOutcomeId(nodeHandle, outcomeId), fault);
+    }
+    public void SetFaultOutcome(string nodeId, int outcomeIndex, [MarshalAs(UnmanagedType.U1)] bool fault)
+    {
+      SetFaultOutcome(ValidateNodeId(nodeId), outcomeIndex, fault);
+    }
+    public unsafe void SetFaultOutcome(int nodeHandle, int outcomeIndex, [MarshalAs(UnmanagedType.U1)] bool fault)
+    {
+      DSL_extraDefinition* def = GetExtraDef(nodeHandle);
+      ValidateOutcomeIndex(nodeHandle, outcomeIndex);
+      Module.DSL_extraDefinition_setFaultState(def, outcomeIndex, fault ? 1 : 0);
+    }
+    public int GetDefaultOutcome(string nodeId)
+    {
+      return GetDefaultOutcome(ValidateNodeId(nodeId));
+    }
+    public unsafe int GetDefaultOutcome(int nodeHandle)
+    {
+      DSL_extraDefinition* def = GetExtraDef(nodeHandle);
+      if (0 != *(byte*)((IntPtr)def + 214))
+        return *(int*)((IntPtr)def + 60);
+      else 
+        return -1;
+    }
+    public string GetDefaultOutcomeId(string nodeId)
+    {
+      return GetDefaultOutcomeId(ValidateNodeId(nodeId));
+    }
+    public string GetDefaultOutcomeId(int nodeHandle)
+    {
+      int stateHandle = GetDefaultOutcome(nodeHandle);
+      if (0 <= stateHandle)
+        return GetOutcomeId(nodeHandle, stateHandle);
+      else
+        return null;
+    }
+    public void SetDefaultOutcome(string nodeId, string defOutcomeId)
+    {
+      SetDefaultOutcome(ValidateNodeId(nodeId), defOutcomeId);
+    }
+    public void SetDefaultOutcome(int nodeHandle, string defOutcomeId)
+    {
+      int defOutcomeIndex = -1;
+      if (null != defOutcomeId)
+        defOutcomeIndex = ValidateOutcomeId(nodeHandle, defOutcomeId);
+      SetDefaultOutcome(nodeHandle, defOutcomeIndex);
+    }
+    public void SetDefaultOutcome(string nodeId, int defOutcome)
+    {
+      SetDefaultOutcome(ValidateNodeId(nodeId), defOutcome);
+    }
+
+    // Helper methods.
+    internal unsafe DSL_network *_GetDslNet()
+    {
+      return net;
+    }
+    internal unsafe int *_NodeScrInfoRef(int nodeHandle, int *clrPtr)
+    {
+      DSL_node *node = ValidateNodeHandle(nodeHandle);
+      return (int *)((IntPtr)clrPtr + (*(int *)((IntPtr)node + 8) + 28));
+    }
+    internal unsafe Color _GetScrInfoColor(int nodeHandle, int *clrPtr)
+    {
+      uint colorValue = (uint)(*(_NodeScrInfoRef(nodeHandle, clrPtr)));
+      return Color.FromArgb((byte)colorValue, (byte)(colorValue >> 8), (byte)(colorValue >> 0x10));
+    }
+    internal unsafe void _SetScrInfoColor(int nodeHandle, int *clrPtr, Color color)
+    {
+      uint colorValue = ((((uint)(color.B)) << 8) | ((uint)(color.G))) << 8 | (((uint)(color.R)));
+      *(_NodeScrInfoRef(nodeHandle, clrPtr)) = (int)colorValue;
+    }
+    internal unsafe DSL_extraDefinition *GetExtraDef(int nodeHandle)
+    {
+      DSL_node* node = ValidateNodeHandle(nodeHandle);
+      return (DSL_extraDefinition *)(*(int *)((IntPtr)node + 24));
+    }
+  }
+}
