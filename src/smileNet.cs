@@ -3,6 +3,7 @@ namespace Smile
   using System;
   using System.Collections;
   using System.Collections.Generic;
+  using System.Linq;
   using System.Drawing;
   using System.Runtime.InteropServices;
 
@@ -81,6 +82,17 @@ namespace Smile
           Module.delete((void*)memory);
       }
       net = created;
+    }
+    // Frees the native network.
+    public virtual unsafe void Dispose()
+    {
+      if (null != net)
+      {
+        DSL_network.own(net, false);
+        Module.delete(net);
+      }
+      net = null;
+      GC.SuppressFinalize(this);
     }
     // ---------------------------------
     // Implements the ICloneable method.
@@ -210,6 +222,10 @@ namespace Smile
     {
       return GetNodeType(ValidateNodeId(nodeId));
     }
+    public unsafe NodeType GetNodeType(int nodeHandle)
+    {
+      return (NodeType)ValidateNodeHandle(nodeHandle)->type;
+    }
     // Adds new node of the given type and returns its handle.
     public unsafe int AddNode(NodeType nodeType)
     {
@@ -220,13 +236,30 @@ namespace Smile
     {
       AddArc(ValidateNodeId(parentId), ValidateNodeId(childId));
     }
+    public unsafe void AddArc(int parentHandle, int childHandle)
+    {
+      ValidateNodeHandle(parentHandle);
+      ValidateNodeHandle(childHandle);
+      SmileException.CheckSmileStatus("Can't add arc from " + GetNodeId(parentHandle) + " to " + GetNodeId(childHandle),
+        DSL_network.addArc(net, parentHandle, childHandle));
+    }
     public void AddOutcome(string nodeId, string outcomeId)
     {
       AddOutcome(ValidateNodeId(nodeId), outcomeId);
     }
+    public void AddOutcome(int nodeHandle, string outcomeId)
+    {
+      InsertOutcome(nodeHandle, GetOutcomeCount(nodeHandle), outcomeId);
+    }
     public void InsertOutcome(string nodeId, int position, string outcomeId)
     {
       InsertOutcome(ValidateNodeId(nodeId), position, outcomeId);
+    }
+    public unsafe void InsertOutcome(int nodeHandle, int position, string outcomeId)
+    {
+      ValidateNodeHandle(nodeHandle);
+      SmileException.CheckSmileStatus("Can't add outcome " + outcomeId + " to node " + GetNodeId(nodeHandle),
+        DSL_network.changeOutcome(net, nodeHandle, position, 1, outcomeId));
     }
     // Deletes outcomes of discrete nodes.
     public void DeleteOutcome(string nodeId, string outcomeId)
@@ -240,6 +273,12 @@ namespace Smile
     public void DeleteOutcome(string nodeId, int outcomeIndex)
     {
       DeleteOutcome(ValidateNodeId(nodeId), outcomeIndex);
+    }
+    public unsafe void DeleteOutcome(int nodeHandle, int outcomeIndex)
+    {
+      ValidateOutcomeIndex(nodeHandle, outcomeIndex);
+      SmileException.CheckSmileStatus("Can't delete outcome " + outcomeIndex + " of node " + GetNodeId(nodeHandle),
+        DSL_network.changeOutcome(net, nodeHandle, outcomeIndex, -1, null));
     }
     // Deletes node.
     public unsafe void DeleteNode(int nodeHandle)
@@ -255,6 +294,13 @@ namespace Smile
     public void DeleteArc(string parentId, string childId)
     {
       DeleteArc(ValidateNodeId(parentId), ValidateNodeId(childId));
+    }
+    public unsafe void DeleteArc(int parentHandle, int childHandle)
+    {
+      ValidateNodeHandle(parentHandle);
+      ValidateNodeHandle(childHandle);
+      SmileException.CheckSmileStatus("No arc from " + GetNodeId(parentHandle) + " to " + GetNodeId(childHandle),
+        DSL_network.deleteArc(net, parentHandle, childHandle));
     }
     // Returns handles of the given node's parents.
     public unsafe int[] GetParents(int nodeHandle)
@@ -305,15 +351,36 @@ namespace Smile
     {
       return GetNodeName(ValidateNodeId(nodeId));
     }
+    public unsafe string GetNodeName(int nodeHandle)
+    {
+      return DSL_stringArray.str(ValidateNodeHandle(nodeHandle)->infoData.header.name);
+    }
+    // Returns the ID of the node.
+    public unsafe string GetNodeId(int nodeHandle)
+    {
+      return DSL_stringArray.str(ValidateNodeHandle(nodeHandle)->infoData.header.id);
+    }
     // Changes node ID.
     public void SetNodeId(string oldId, string newId)
     {
       SetNodeId(ValidateNodeId(oldId), newId);
     }
+    public unsafe void SetNodeId(int nodeHandle, string newId)
+    {
+      ValidateNodeHandle(nodeHandle);
+      int other = DSL_network.findNode(net, newId);
+      if (0 <= other && other != nodeHandle)
+        throw new SmileException("Node ID " + newId + " is already used");
+      DSL_stringArray.str(&ValidateNodeHandle(nodeHandle)->infoData.header.id, newId);
+    }
     // Changes node name.
     public void SetNodeName(string nodeId, string name)
     {
       SetNodeName(ValidateNodeId(nodeId), name);
+    }
+    public unsafe void SetNodeName(int nodeHandle, string name)
+    {
+      DSL_stringArray.str(&ValidateNodeHandle(nodeHandle)->infoData.header.name, name);
     }
     // Returns a struct with all the user properties of the node.
     public UserProperty[] GetNodeUserProperties(string nodeId)
@@ -342,10 +409,18 @@ namespace Smile
     {
       return GetNodeDescription(ValidateNodeId(nodeId));
     }
+    public unsafe string GetNodeDescription(int nodeHandle)
+    {
+      return DSL_stringArray.str(ValidateNodeHandle(nodeHandle)->infoData.header.description);
+    }
     // Sets the node description.
     public void SetNodeDescription(string nodeId, string description)
     {
       SetNodeDescription(ValidateNodeId(nodeId), description);
+    }
+    public unsafe void SetNodeDescription(int nodeHandle, string description)
+    {
+      DSL_stringArray.str(&ValidateNodeHandle(nodeHandle)->infoData.header.description, description);
     }
     // Returns the given node's documentation.
     public DocItemInfo[] GetNodeDocumentation(string nodeId)
@@ -374,10 +449,24 @@ namespace Smile
     {
       return GetNodeDefinition(ValidateNodeId(nodeId));
     }
+    public unsafe double[] GetNodeDefinition(int nodeHandle)
+    {
+      DSL_node* node = ValidateNodeHandle(nodeHandle);
+      if ((int)NodeType.List == node->type)
+        throw new SmileException("Decision node " + GetNodeId(nodeHandle) + " has no definition");
+      return DSL_network.definition(net, node, null);
+    }
     // Sets node definition.
     public void SetNodeDefinition(string nodeId, double[] definition)
     {
       SetNodeDefinition(ValidateNodeId(nodeId), definition);
+    }
+    public unsafe void SetNodeDefinition(int nodeHandle, double[] definition)
+    {
+      int size = GetNodeDefinition(nodeHandle).Length;
+      if (definition.Length != size)
+        throw new SmileException("Definition of node " + GetNodeId(nodeHandle) + " must have " + size + " numbers, not " + definition.Length);
+      DSL_network.definition(net, ValidateNodeHandle(nodeHandle), definition);
     }
     // Returns the strengths of the interactions between the noisy node and the given parent node.
     public int[] GetNoisyParentStrengths(string nodeId, string parentId)
@@ -392,6 +481,12 @@ namespace Smile
     {
       return GetNoisyParentStrengths(ValidateNodeId(nodeId), parentIndex);
     }
+    public int[] GetNoisyParentStrengths(int nodeHandle, int parentIndex)
+    {
+      int offset;
+      int[] strengths = GetNoisyMaxStrengths(nodeHandle, parentIndex, out offset);
+      return strengths.Skip(offset).Take(GetOutcomeCount(ValidateParentIndex(nodeHandle, parentIndex))).ToArray();
+    }
     // Sets the strengths of the interactions between the noisy node and the given parent node.
     public void SetNoisyParentStrengths(string nodeId, string parentId, int[] strengths)
     {
@@ -404,6 +499,18 @@ namespace Smile
     public void SetNoisyParentStrengths(string nodeId, int parentIndex, int[] strengths)
     {
       SetNoisyParentStrengths(ValidateNodeId(nodeId), parentIndex, strengths);
+    }
+    // The strengths must be a permutation of the parent's outcome indices.
+    public unsafe void SetNoisyParentStrengths(int nodeHandle, int parentIndex, int[] strengths)
+    {
+      int offset;
+      int[] all = GetNoisyMaxStrengths(nodeHandle, parentIndex, out offset);
+      int parent = ValidateParentIndex(nodeHandle, parentIndex);
+      if (!strengths.OrderBy(s => s).SequenceEqual(Enumerable.Range(0, GetOutcomeCount(parent))))
+        throw new SmileException("Strengths of parent " + GetNodeId(parent) + " of node " + GetNodeId(nodeHandle) + " must order its outcomes");
+      strengths.CopyTo(all, offset);
+      DSL_intArray.set(&ValidateNodeHandle(nodeHandle)->def.strengths, all);
+      DSL_network.invalidate(net);
     }
     // Returns noisy-adder function.
     public NoisyAdderFunction GetNoisyAdderFunction(string nodeId)
@@ -418,6 +525,11 @@ namespace Smile
     public void SetNoisyAdderFunction(string nodeId, NoisyAdderFunction function)
     {
       SetNoisyAdderFunction(ValidateNodeId(nodeId), function);
+    }
+    public unsafe void SetNoisyAdderFunction(int nodeHandle, NoisyAdderFunction function)
+    {
+      GetNoisyAdderDef(nodeHandle)->function = (int)function;
+      DSL_network.invalidate(net);
     }
     // Returns the distinguished outcomes of the noisy node.
     public int GetNoisyDistinguishedOutcome(string nodeId)
@@ -449,6 +561,13 @@ namespace Smile
     {
       SetNoisyDistinguishedOutcome(nodeHandle, ValidateOutcomeId(nodeHandle, outcomeId));
     }
+    public unsafe void SetNoisyDistinguishedOutcome(int nodeHandle, int outcomeIndex)
+    {
+      DSL_nodeDefinition* def = GetNoisyAdderDef(nodeHandle);
+      ValidateOutcomeIndex(nodeHandle, outcomeIndex);
+      def->distinguished = outcomeIndex;
+      DSL_network.invalidate(net);
+    }
     // Returns the distinguished outcome of parent nodes.
     public int GetNoisyParentDistinguishedOutcome(string nodeId, int parentIndex)
     {
@@ -462,6 +581,12 @@ namespace Smile
     {
       return GetNoisyParentDistinguishedOutcome(nodeHandle, ValidateParentId(nodeHandle, parentId));
     }
+    public unsafe int GetNoisyParentDistinguishedOutcome(int nodeHandle, int parentIndex)
+    {
+      DSL_nodeDefinition* def = GetNoisyAdderDef(nodeHandle);
+      ValidateParentIndex(nodeHandle, parentIndex);
+      return DSL_intArray.toEA(&def->parentDist)[parentIndex];
+    }
     public string GetNoisyParentDistinguishedOutcomeId(string nodeId, int parentIndex)
     {
       return GetNoisyParentDistinguishedOutcomeId(ValidateNodeId(nodeId), parentIndex);
@@ -473,6 +598,10 @@ namespace Smile
     public string GetNoisyParentDistinguishedOutcomeId(int nodeHandle, string parentId)
     {
       return GetNoisyParentDistinguishedOutcomeId(nodeHandle, ValidateParentId(nodeHandle, parentId));
+    }
+    public string GetNoisyParentDistinguishedOutcomeId(int nodeHandle, int parentIndex)
+    {
+      return GetOutcomeId(ValidateParentIndex(nodeHandle, parentIndex), GetNoisyParentDistinguishedOutcome(nodeHandle, parentIndex));
     }
     // Sets distinguished outcomes of parent nodes.
     public void SetNoisyParentDistinguishedOutcome(string nodeId, string parentId, string parentOutcomeId)
@@ -504,6 +633,13 @@ namespace Smile
     {
       SetNoisyParentDistinguishedOutcome(ValidateNodeId(nodeHandle), parentIndex, parentOutcomeIndex);
     }
+    public unsafe void SetNoisyParentDistinguishedOutcome(int nodeHandle, int parentIndex, int parentOutcomeIndex)
+    {
+      DSL_nodeDefinition* def = GetNoisyAdderDef(nodeHandle);
+      ValidateOutcomeIndex(ValidateParentIndex(nodeHandle, parentIndex), parentOutcomeIndex);
+      ((int*)def->parentDist.items)[parentIndex] = parentOutcomeIndex;
+      DSL_network.invalidate(net);
+    }
     // Returns the weight of a parent node.
     public double GetNoisyParentWeight(string nodeId, string parentId)
     {
@@ -516,6 +652,12 @@ namespace Smile
     public double GetNoisyParentWeight(string nodeId, int parentIndex)
     {
       return GetNoisyParentWeight(ValidateNodeId(nodeId), parentIndex);
+    }
+    public unsafe double GetNoisyParentWeight(int nodeHandle, int parentIndex)
+    {
+      DSL_nodeDefinition* def = GetNoisyAdderDef(nodeHandle);
+      ValidateParentIndex(nodeHandle, parentIndex);
+      return DSL_doubleArray.toEA(&def->weights)[parentIndex];
     }
     // Sets the weight of a parent node.
     public void SetNoisyParentWeight(string nodeId, string parentId, double weight)
@@ -530,10 +672,21 @@ namespace Smile
     {
       SetNoisyParentWeight(ValidateNodeId(nodeId), parentIndex, weight);
     }
+    public unsafe void SetNoisyParentWeight(int nodeHandle, int parentIndex, double weight)
+    {
+      DSL_nodeDefinition* def = GetNoisyAdderDef(nodeHandle);
+      ValidateParentIndex(nodeHandle, parentIndex);
+      ((double*)def->weights.items)[parentIndex] = weight;
+      DSL_network.invalidate(net);
+    }
     // Returns whether the node value is valid.
     public bool IsValueValid(string nodeId)
     {
       return IsValueValid(ValidateNodeId(nodeId));
+    }
+    public unsafe bool IsValueValid(int nodeHandle)
+    {
+      return 0 != ValidateNodeHandle(nodeHandle)->valueData.valid;
     }
     // Returns the handles to nodes indexing node value.
     public int[] GetValueIndexingParents(string nodeId)
@@ -564,6 +717,12 @@ namespace Smile
     {
       return GetNodeValue(ValidateNodeId(nodeId));
     }
+    public unsafe double[] GetNodeValue(int nodeHandle)
+    {
+      if (!IsValueValid(nodeHandle))
+        throw new SmileException("Value of node " + GetNodeId(nodeHandle) + " is not valid");
+      return DSL_doubleArray.toEA(&ValidateNodeHandle(nodeHandle)->valueData.values);
+    }
 
     public unsafe void ClearAllTargets()
     {
@@ -573,6 +732,11 @@ namespace Smile
     public void SetTarget(string nodeId, [MarshalAs(UnmanagedType.U1)] bool target)
     {
       SetTarget(ValidateNodeId(nodeId), target);
+    }
+    public unsafe void SetTarget(int nodeHandle, [MarshalAs(UnmanagedType.U1)] bool target)
+    {
+      ValidateNodeHandle(nodeHandle)->target = target ? 1 : 0;
+      DSL_network.invalidate(net);
     }
     public bool IsTarget(string nodeId)
     {
@@ -592,9 +756,18 @@ namespace Smile
     {
       ClearEvidence(ValidateNodeId(nodeId));
     }
+    public unsafe void ClearEvidence(int nodeHandle)
+    {
+      ValidateNodeHandle(nodeHandle);
+      DSL_network.setEvidence(net, nodeHandle, 0, 0);
+    }
     public bool IsEvidence(string nodeId)
     {
       return IsEvidence(ValidateNodeId(nodeId));
+    }
+    public unsafe bool IsEvidence(int nodeHandle)
+    {
+      return 0 != (ValidateNodeHandle(nodeHandle)->valueData.flags & 1);
     }
     public void SetEvidence(string nodeId, string outcomeId)
     {
@@ -608,10 +781,24 @@ namespace Smile
     {
       SetEvidence(ValidateNodeId(nodeId), outcomeIndex);
     }
+    // Observes a chance node, or makes a decision.
+    public unsafe void SetEvidence(int nodeHandle, int outcomeIndex)
+    {
+      if (DSL_node.isUtility(ValidateNodeHandle(nodeHandle)))
+        throw new SmileException("Utility node " + GetNodeId(nodeHandle) + " takes no evidence");
+      ValidateOutcomeIndex(nodeHandle, outcomeIndex);
+      DSL_network.setEvidence(net, nodeHandle, outcomeIndex, 1);
+    }
     // Returns the observed outcome index.
     public int GetEvidence(string nodeId)
     {
       return GetEvidence(ValidateNodeId(nodeId));
+    }
+    public unsafe int GetEvidence(int nodeHandle)
+    {
+      if (!IsEvidence(nodeHandle))
+        throw new SmileException("Node " + GetNodeId(nodeHandle) + " has no evidence");
+      return ValidateNodeHandle(nodeHandle)->valueData.evidence;
     }
     public string GetEvidenceId(int nodeHandle)
     {
@@ -633,10 +820,24 @@ namespace Smile
     {
       ControlValue(ValidateNodeId(nodeId), outcomeIndex);
     }
+    // Sets a chance node to the outcome, cutting it from its parents.
+    public unsafe void ControlValue(int nodeHandle, int outcomeIndex)
+    {
+      if (!IsControllable(nodeHandle))
+        throw new SmileException("Node " + GetNodeId(nodeHandle) + " is observed and can't be controlled");
+      ValidateOutcomeIndex(nodeHandle, outcomeIndex);
+      DSL_network.setEvidence(net, nodeHandle, outcomeIndex, 9);
+    }
     // Returns index of outcome considered true.
     public int GetControlledValue(string nodeId)
     {
       return GetControlledValue(ValidateNodeId(nodeId));
+    }
+    public unsafe int GetControlledValue(int nodeHandle)
+    {
+      if (!IsControlled(nodeHandle))
+        throw new SmileException("Node " + GetNodeId(nodeHandle) + " is not controlled");
+      return ValidateBeliefVector(nodeHandle)->evidence;
     }
     public string GetControlledValueId(int nodeHandle)
     {
@@ -668,25 +869,52 @@ namespace Smile
     {
       ClearControlledValue(ValidateNodeId(nodeId));
     }
+    public unsafe void ClearControlledValue(int nodeHandle)
+    {
+      if (IsControlled(nodeHandle))
+        DSL_network.setEvidence(net, nodeHandle, 0, 0);
+    }
     // Returns the ID of an outcome.
     public string GetOutcomeId(string nodeId, int outcomeIndex)
     {
       return GetOutcomeId(ValidateNodeId(nodeId), outcomeIndex);
+    }
+    public string GetOutcomeId(int nodeHandle, int outcomeIndex)
+    {
+      ValidateOutcomeIndex(nodeHandle, outcomeIndex);
+      return GetOutcomeIds(nodeHandle)[outcomeIndex];
     }
     // Sets the ID of an outcomes
     public void SetOutcomeId(string nodeId, int outcomeIndex, string id)
     {
       SetOutcomeId(ValidateNodeId(nodeId), outcomeIndex, id);
     }
+    public unsafe void SetOutcomeId(int nodeHandle, int outcomeIndex, string id)
+    {
+      ValidateOutcomeIndex(nodeHandle, outcomeIndex);
+      string[] ids = GetOutcomeIds(nodeHandle);
+      if (Array.IndexOf(ids, id) >= 0 && ids[outcomeIndex] != id)
+        throw new SmileException("Outcome ID " + id + " is already used in node " + GetNodeId(nodeHandle));
+      ids[outcomeIndex] = id;
+      DSL_stringArray.set(&ValidateNodeHandle(nodeHandle)->outcomes, ids);
+    }
     // Returns the IDs of outcomes of the given discrete node.
     public string[] GetOutcomeIds(string nodeId)
     {
       return GetOutcomeIds(ValidateNodeId(nodeId));
     }
+    public unsafe string[] GetOutcomeIds(int nodeHandle)
+    {
+      return DSL_stringArray.toEA(&ValidateNodeHandle(nodeHandle)->outcomes);
+    }
     // Returns the number of outcomes of the given discrete node.
     public int GetOutcomeCount(string nodeId)
     {
       return GetOutcomeCount(ValidateNodeId(nodeId));
+    }
+    public unsafe int GetOutcomeCount(int nodeHandle)
+    {
+      return DSL_node.count(ValidateNodeHandle(nodeHandle));
     }
     public Rectangle GetNodePosition(string nodeId)
     {
@@ -796,17 +1024,33 @@ namespace Smile
     {
       return GetNodeDiagType(ValidateNodeId(nodeId));
     }
+    public unsafe NodeDiagType GetNodeDiagType(int nodeHandle)
+    {
+      return (NodeDiagType)GetExtraDef(nodeHandle)->diagType;
+    }
     public void SetNodeDiagType(string nodeId, NodeDiagType diagType)
     {
       SetNodeDiagType(ValidateNodeId(nodeId), diagType);
+    }
+    public unsafe void SetNodeDiagType(int nodeHandle, NodeDiagType diagType)
+    {
+      GetExtraDef(nodeHandle)->diagType = (int)diagType;
     }
     public string GetNodeQuestion(string nodeId)
     {
       return GetNodeQuestion(ValidateNodeId(nodeId));
     }
+    public unsafe string GetNodeQuestion(int nodeHandle)
+    {
+      return DSL_stringArray.str(GetExtraDef(nodeHandle)->question);
+    }
     public void SetNodeQuestion(string nodeId, string question)
     {
       SetNodeQuestion(ValidateNodeId(nodeId), question);
+    }
+    public unsafe void SetNodeQuestion(int nodeHandle, string question)
+    {
+      DSL_stringArray.str(&GetExtraDef(nodeHandle)->question, question);
     }
     public DocItemInfo[] GetOutcomeDocumentation(int nodeHandle, string outcomeId)
     {
@@ -874,6 +1118,12 @@ namespace Smile
     {
       SetOutcomeFix(ValidateNodeId(nodeId), outcomeIndex, treatment);
     }
+    public unsafe void SetOutcomeFix(int nodeHandle, int outcomeIndex, string treatment)
+    {
+      DSL_extraDefinition* def = GetExtraDef(nodeHandle);
+      ValidateOutcomeIndex(nodeHandle, outcomeIndex);
+      DSL_stringArray.str((int*)def->fixes.addresses.items + outcomeIndex, treatment);
+    }
     public string GetOutcomeDescription(string nodeId, string outcomeId)
     {
       return GetOutcomeDescription(ValidateNodeId(nodeId), outcomeId);
@@ -904,6 +1154,12 @@ namespace Smile
     {
       SetOutcomeDescription(ValidateNodeId(nodeId), outcomeIndex, description);
     }
+    public unsafe void SetOutcomeDescription(int nodeHandle, int outcomeIndex, string description)
+    {
+      DSL_extraDefinition* def = GetExtraDef(nodeHandle);
+      ValidateOutcomeIndex(nodeHandle, outcomeIndex);
+      DSL_stringArray.str((int*)def->descriptions.addresses.items + outcomeIndex, description);
+    }
     public string GetOutcomeLabel(string nodeId, string outcomeId)
     {
       return GetOutcomeLabel(ValidateNodeId(nodeId), outcomeId);
@@ -933,6 +1189,18 @@ namespace Smile
     public bool SetOutcomeLabel(string nodeId, int outcomeIndex, string label)
     {
       return SetOutcomeLabel(ValidateNodeId(nodeId), outcomeIndex, label);
+    }
+    // Returns false, storing nothing, when another outcome of the node has the label.
+    public unsafe bool SetOutcomeLabel(int nodeHandle, int outcomeIndex, string label)
+    {
+      DSL_extraDefinition* def = GetExtraDef(nodeHandle);
+      ValidateOutcomeIndex(nodeHandle, outcomeIndex);
+      string[] labels = DSL_stringArray.toEA(&def->labels);
+      int other = string.IsNullOrEmpty(label) ? -1 : Array.IndexOf(labels, label);
+      if (0 <= other && other != outcomeIndex)
+        return false;
+      DSL_stringArray.str((int*)def->labels.addresses.items + outcomeIndex, label);
+      return true;
     }
     public bool IsFaultOutcome(string nodeId, string outcomeId)
     {
@@ -1009,6 +1277,15 @@ namespace Smile
     {
       SetDefaultOutcome(ValidateNodeId(nodeId), defOutcome);
     }
+    // Sets the default outcome; -1 clears it.
+    public unsafe void SetDefaultOutcome(int nodeHandle, int defOutcome)
+    {
+      DSL_extraDefinition* def = GetExtraDef(nodeHandle);
+      if (-1 != defOutcome)
+        ValidateOutcomeIndex(nodeHandle, defOutcome);
+      def->defaultOutcome = defOutcome;
+      def->hasDefault = (byte)(-1 == defOutcome ? 0 : 1);
+    }
 
     // Helper methods.
     internal unsafe DSL_network *_GetDslNet()
@@ -1034,6 +1311,87 @@ namespace Smile
     {
       DSL_node* node = ValidateNodeHandle(nodeHandle);
       return (DSL_extraDefinition *)(*(int *)((IntPtr)node + 24));
+    }
+    // Returns the handle of the node with the given ID.
+    internal unsafe int ValidateNodeId(string nodeId)
+    {
+      int nodeHandle = DSL_network.findNode(net, nodeId);
+      if (nodeHandle < 0)
+        throw new SmileException("Invalid node ID: " + nodeId);
+      return nodeHandle;
+    }
+    internal unsafe DSL_node* ValidateNodeHandle(int nodeHandle)
+    {
+      DSL_node* node = DSL_network.node(net, nodeHandle);
+      if (null == node)
+        throw new SmileException("Invalid node handle: " + nodeHandle);
+      return node;
+    }
+    // Returns the index of the outcome with the given ID.
+    internal int ValidateOutcomeId(int nodeHandle, string outcomeId)
+    {
+      int outcomeIndex = Array.IndexOf(GetOutcomeIds(nodeHandle), outcomeId);
+      if (outcomeIndex < 0)
+        throw new SmileException("Invalid outcome ID " + outcomeId + " of node " + GetNodeId(nodeHandle));
+      return outcomeIndex;
+    }
+    internal void ValidateOutcomeIndex(int nodeHandle, int outcomeIndex)
+    {
+      if (outcomeIndex < 0 || outcomeIndex >= GetOutcomeCount(nodeHandle))
+        throw new SmileException("Invalid outcome index " + outcomeIndex + " of node " + GetNodeId(nodeHandle));
+    }
+    // Returns the index of the parent with the given ID.
+    internal int ValidateParentId(int nodeHandle, string parentId)
+    {
+      int parentIndex = Array.IndexOf(GetParentIds(nodeHandle), parentId);
+      if (parentIndex < 0)
+        throw new SmileException(parentId + " is not a parent of node " + GetNodeId(nodeHandle));
+      return parentIndex;
+    }
+    // Returns the handle of the parent with the given index.
+    internal int ValidateParentIndex(int nodeHandle, int parentIndex)
+    {
+      int[] parents = GetParents(nodeHandle);
+      if (parentIndex < 0 || parentIndex >= parents.Length)
+        throw new SmileException("Invalid parent index " + parentIndex + " of node " + GetNodeId(nodeHandle));
+      return parents[parentIndex];
+    }
+    // Returns the value of a chance node.
+    internal unsafe DSL_nodeValue* ValidateBeliefVector(int nodeHandle)
+    {
+      DSL_node* node = ValidateNodeHandle(nodeHandle);
+      if (!DSL_node.isChance(node))
+        throw new SmileException("Node " + GetNodeId(nodeHandle) + " is not a chance node");
+      return (DSL_nodeValue*)node->value;
+    }
+    internal unsafe DSL_nodeDefinition* GetNoisyAdderDef(int nodeHandle)
+    {
+      DSL_node* node = ValidateNodeHandle(nodeHandle);
+      if ((int)NodeType.NoisyAdder != node->type)
+        throw new SmileException("Node " + GetNodeId(nodeHandle) + " is not a noisy-adder node");
+      return (DSL_nodeDefinition*)node->definition;
+    }
+    // Returns the strengths of all the parents of a noisy-MAX node, and where the given parent's begin.
+    internal unsafe int[] GetNoisyMaxStrengths(int nodeHandle, int parentIndex, out int offset)
+    {
+      DSL_node* node = ValidateNodeHandle(nodeHandle);
+      if ((int)NodeType.NoisyMax != node->type)
+        throw new SmileException("Node " + GetNodeId(nodeHandle) + " is not a noisy-MAX node");
+      ValidateParentIndex(nodeHandle, parentIndex);
+      offset = GetParents(nodeHandle).Take(parentIndex).Sum(p => GetOutcomeCount(p));
+      return DSL_intArray.toEA(&node->def.strengths);
+    }
+    internal unsafe string[] HandlesToIds(DSL_intArray* handles)
+    {
+      return Array.ConvertAll(DSL_intArray.toEA(handles), GetNodeId);
+    }
+    // Adds a node; nodeId is the address of its ID, 0 for one the network makes.
+    internal unsafe int AddNodeHelper(int nodeType, int nodeId)
+    {
+      string id = 0 == nodeId ? null : new string((sbyte*)nodeId);
+      int nodeHandle = DSL_network.addNode(net, nodeType, id);
+      SmileException.CheckSmileStatus("Node ID " + id + " is already used", nodeHandle < 0 ? nodeHandle : 0);
+      return nodeHandle;
     }
   }
 }

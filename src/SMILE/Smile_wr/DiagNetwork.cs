@@ -3,6 +3,19 @@ using System.Runtime.InteropServices;
 
 namespace Smile {
 public partial class DiagNetwork : IDisposable {
+  // Links the network, collects its faults and tests, updates the beliefs and pursues the most likely fault.
+  public DiagNetwork(Network net) {
+    if (net == null) {
+      throw new SmileException("DiagNetwork needs a network");
+    }
+    this.net = net;
+    multiFaultAlgorithm = MultiFaultAlgorithmType.IndependenceAtLeastOne;
+    unsafe {
+      diagnet = (DIAG_network*)NativeHeap.New(sizeof(DIAG_network));
+      DIAG_network.construct(diagnet, net._GetDslNet());
+    }
+  }
+  
   public virtual void Dispose() {
     unsafe {
       DIAG_network* backup = diagnet;
@@ -76,6 +89,15 @@ public partial class DiagNetwork : IDisposable {
     return net.GetNodeId(GetFaultNode(faultIndex));
   }
   
+  public int GetFaultNode(int faultIndex) {
+    unsafe {
+      if (faultIndex < 0 || faultIndex >= diagnet->faultNodes.count) {
+	throw new SmileException("Invalid fault index " + faultIndex);
+      }
+      return ((int*)diagnet->faultNodes.items)[faultIndex];
+    }
+  }
+  
   public int GetFaultIndex(String nodeId, String outcomeId) {
     return GetFaultIndex(net.ValidateNodeId(nodeId), outcomeId);
   }
@@ -133,8 +155,33 @@ public partial class DiagNetwork : IDisposable {
     InstantiateObservation(net.ValidateNodeId(nodeId), outcomeIndex);
   }
   
+  public void InstantiateObservation(int nodeHandle, int outcomeIndex) {
+    net.SetEvidence(nodeHandle, outcomeIndex);
+    unsafe {
+      DIAG_network.findUnperformed(diagnet);
+    }
+  }
+  
   public void ReleaseObservation(String nodeId) {
     ReleaseObservation(net.ValidateNodeId(nodeId));
+  }
+  
+  public void ReleaseObservation(int nodeHandle) {
+    net.ClearEvidence(nodeHandle);
+    unsafe {
+      DIAG_network.findUnperformed(diagnet);
+    }
+  }
+  
+  // Updates the beliefs, then ranks the unperformed tests for the pursued fault and lists the faults.
+  public Results Update() {
+    net.UpdateBeliefs();
+    Results results = new Results();
+    unsafe {
+      results.testInfo = DIAG_network.rankTests(diagnet);
+      results.faultInfo = DIAG_network.faults(diagnet);
+    }
+    return results;
   }
   
   public class Results {

@@ -17,6 +17,13 @@ public partial struct TestInfo : IComparable {
     return 0;
   }
   
+  // By category, then the strongest first.
+  public int CompareTo(Object obj) {
+    TestInfo other = (TestInfo)obj;
+    int c = GetCompareCategory().CompareTo(other.GetCompareCategory());
+    return c != 0 ? c : other.strength.CompareTo(strength);
+  }
+  
   public int nodeHandle;
   
   public double entropy;

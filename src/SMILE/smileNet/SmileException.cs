@@ -7,6 +7,11 @@ namespace Smile {
         public SmileException(string message): base(message) {
         }
 
+        // The message with the error code.
+        internal static string MsgFromSmileErr(string msg, int smileErrorCode) {
+            return msg + " (SMILE error " + smileErrorCode + ")";
+        }
+
         public static void CheckSmileStatus(string msg, int smileErrorCode) {
             if (0 != smileErrorCode) {
                 throw new SmileException(msg, smileErrorCode);

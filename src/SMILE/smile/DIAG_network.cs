@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Smile {
+// Diagnosis on a network: its faults (fault outcomes of Target nodes, as node and outcome), its tests
+// (Observation nodes; those without evidence are unperformed) and the pursued fault.
+internal unsafe struct DIAG_network {
+  public DSL_network* net;
+  public bool DSep;
+  public DSL_intArray faultNodes, faultStates;
+  public DSL_holder<int> pursuedFaults;
+  public DSL_holder<int> unperformed;
+
+  // Links the network, collects its faults and tests, updates the beliefs and pursues the most likely fault.
+  public static void construct(DIAG_network* d, DSL_network* net) {
+    d->net = net;
+    List<int> nodes = new List<int>(), states = new List<int>();
+    foreach (int h in DSL_network.handles(net).Where(h => DSL_network.node(net, h)->extraData.diagType == 0)) {
+      int[] faults = DSL_intArray.toEA(&DSL_network.node(net, h)->extraData.faults);
+      for (int s = 0; s < faults.Length; s++) {
+	if (faults[s] != 0) {
+	  nodes.Add(h);
+	  states.Add(s);
+	}
+      }
+    }
+    DSL_intArray.set(&d->faultNodes, nodes.ToArray());
+    DSL_intArray.set(&d->faultStates, states.ToArray());
+    findUnperformed(d);
+    DSL_network.update(net);
+    int fault = findMostLikelyFault(d);
+    DSL_holder<int>.set(&d->pursuedFaults, fault < 0 ? new int[0] : new[] { fault });
+  }
+
+  public static void Destruct(DIAG_network* d) {
+    DSL_intArray*[] arrays = { &d->faultNodes, &d->faultStates, &d->pursuedFaults.pastedArray, &d->unperformed.pastedArray };
+    for (int i = 0; i < arrays.Length; i++) {
+      DSL_intArray.own(arrays[i], 0, false);
+    }
+  }
+
+  // The tests without evidence, in handle order.
+  public static void findUnperformed(DIAG_network* d) {
+    DSL_network* net = d->net;
+    DSL_holder<int>.set(&d->unperformed, DSL_network.handles(net).Where(h => DSL_network.node(net, h)->extraData.diagType == 1 &&
+      (DSL_network.node(net, h)->valueData.flags & 1) == 0).ToArray());
+  }
+
+  public static bool mandatoriesInstantiated(DIAG_network* d) {
+    DSL_network* net = d->net;
+    return DSL_network.handles(net).All(h => DSL_network.node(net, h)->extraData.diagType != 1 ||
+      DSL_network.node(net, h)->extraData.mandatory == 0 || (DSL_network.node(net, h)->valueData.flags & 1) != 0);
+  }
+
+  public static int getPursuedFault(DIAG_network* d) {
+    return d->pursuedFaults.lenght > 0 ? ((int*)d->pursuedFaults.pastedArray.items)[0] : -1;
+  }
+
+  public static int getFaultIndex(DIAG_network* d, int node, int outcome) {
+    int[] nodes = DSL_intArray.toEA(&d->faultNodes), states = DSL_intArray.toEA(&d->faultStates);
+    return Enumerable.Range(0, nodes.Length).Where(i => nodes[i] == node && states[i] == outcome).DefaultIfEmpty(-1).First();
+  }
+
+  // The fault's posterior probability; NotRelevant when its node's value is not valid.
+  public static double probability(DIAG_network* d, int fault) {
+    DSL_node* n = DSL_network.node(d->net, ((int*)d->faultNodes.items)[fault]);
+    return n->valueData.valid == 0 ? DiagNetwork.NotRelevant : ((double*)n->valueData.values.items)[((int*)d->faultStates.items)[fault]];
+  }
+
+  // The fault of highest probability, the lowest index on ties; -1 without faults.
+  public static int findMostLikelyFault(DIAG_network* d) {
+    int best = -1;
+    for (int i = 0; i < d->faultNodes.count; i++) {
+      best = best < 0 || probability(d, i) > probability(d, best) ? i : best;
+    }
+    return best;
+  }
+
+  public static FaultInfo[] faults(DIAG_network* d) {
+    int pursued = getPursuedFault(d);
+    FaultInfo[] r = new FaultInfo[d->faultNodes.count];
+    for (int i = 0; i < r.Length; i++) {
+      r[i] = new FaultInfo { index = i, node = ((int*)d->faultNodes.items)[i], state = ((int*)d->faultStates.items)[i],
+	probability = probability(d, i), isPursued = i == pursued };
+    }
+    Array.Sort(r);
+    return r;
+  }
+
+  // Each unperformed test with the expected entropy (bits) of the pursued fault after it is observed, and its
+  // strength, the entropy it removes; with DSep, a test d-separated from the fault is NotRelevant.
+  public static TestInfo[] rankTests(DIAG_network* d) {
+    DSL_network* net = d->net;
+    int fault = getPursuedFault(d);
+    int[] tests = DSL_intArray.toEA(&d->unperformed.pastedArray);
+    TestInfo[] r = new TestInfo[tests.Length];
+    DSL_model m = new DSL_model(net, null, -1, null);
+    Func<double, double> h = p => p <= 0 || p >= 1 ? 0 : -p * Math.Log(p, 2) - (1 - p) * Math.Log(1 - p, 2);
+    for (int i = 0; i < tests.Length; i++) {
+      r[i].nodeHandle = tests[i];
+      if (fault < 0) {
+	r[i].strength = DiagNetwork.NotAvailable;
+	continue;
+      }
+      int n = ((int*)d->faultNodes.items)[fault], s = ((int*)d->faultStates.items)[fault], k = DSL_node.count(DSL_network.node(net, n));
+      if (d->DSep && separated(net, tests[i], n)) {
+	r[i].strength = DiagNetwork.NotRelevant;
+	continue;
+      }
+      double[] joint = m.query(m.factors(x => true, -1), new[] { tests[i], n }).p;
+      double all = joint.Sum(), before = 0;
+      for (int t = 0; t < joint.Length; t += k) {
+	double pt = joint.Skip(t).Take(k).Sum();
+	before += joint[t + s];
+	r[i].entropy += pt > 0 ? pt / all * h(joint[t + s] / pt) : 0;
+      }
+      r[i].strength = h(before / all) - r[i].entropy;
+    }
+    Array.Sort(r);
+    return r;
+  }
+
+  // Whether nodes a and b are d-separated given the nodes with evidence (a search for an active trail).
+  public static bool separated(DSL_network* net, int a, int b) {
+    HashSet<int> z = new HashSet<int>(DSL_network.handles(net).Where(x => (DSL_network.node(net, x)->valueData.flags & 1) != 0));
+    HashSet<int> above = new HashSet<int>(z.SelectMany(x => DSL_network.ancestors(net, x)).Concat(z));
+    HashSet<(int, bool)> seen = new HashSet<(int, bool)>();
+    Stack<(int, bool)> todo = new Stack<(int, bool)>(new[] { (a, true) });
+    while (todo.Count > 0) {
+      (int x, bool up) = todo.Pop();
+      if (!seen.Add((x, up))) {
+	continue;
+      }
+      if (x == b && !z.Contains(x)) {
+	return false;
+      }
+      if (!z.Contains(x)) {
+	foreach (int c in DSL_intArray.toEA(&DSL_network.node(net, x)->children)) {
+	  todo.Push((c, false));
+	}
+      }
+      if (up ? !z.Contains(x) : above.Contains(x)) {
+	foreach (int p in DSL_network.parents(net, x)) {
+	  todo.Push((p, true));
+	}
+      }
+    }
+    return true;
+  }
+}
+}
