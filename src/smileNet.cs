@@ -241,7 +241,7 @@ namespace Smile
       ValidateNodeHandle(parentHandle);
       ValidateNodeHandle(childHandle);
       SmileException.CheckSmileStatus("Can't add arc from " + GetNodeId(parentHandle) + " to " + GetNodeId(childHandle),
-        DSL_network.addArc(net, parentHandle, childHandle));
+        DSL_network.arc(net, parentHandle, childHandle, true));
     }
     public void AddOutcome(string nodeId, string outcomeId)
     {
@@ -300,7 +300,7 @@ namespace Smile
       ValidateNodeHandle(parentHandle);
       ValidateNodeHandle(childHandle);
       SmileException.CheckSmileStatus("No arc from " + GetNodeId(parentHandle) + " to " + GetNodeId(childHandle),
-        DSL_network.deleteArc(net, parentHandle, childHandle));
+        DSL_network.arc(net, parentHandle, childHandle, false));
     }
     // Returns handles of the given node's parents.
     public unsafe int[] GetParents(int nodeHandle)
@@ -367,7 +367,6 @@ namespace Smile
     }
     public unsafe void SetNodeId(int nodeHandle, string newId)
     {
-      ValidateNodeHandle(nodeHandle);
       int other = DSL_network.findNode(net, newId);
       if (0 <= other && other != nodeHandle)
         throw new SmileException("Node ID " + newId + " is already used");

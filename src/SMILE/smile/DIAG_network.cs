@@ -34,10 +34,10 @@ internal unsafe struct DIAG_network {
   }
 
   public static void Destruct(DIAG_network* d) {
-    DSL_intArray*[] arrays = { &d->faultNodes, &d->faultStates, &d->pursuedFaults.pastedArray, &d->unperformed.pastedArray };
-    for (int i = 0; i < arrays.Length; i++) {
-      DSL_intArray.own(arrays[i], 0, false);
-    }
+    DSL_intArray.own(&d->faultNodes, 0, false);
+    DSL_intArray.own(&d->faultStates, 0, false);
+    DSL_intArray.own(&d->pursuedFaults.pastedArray, 0, false);
+    DSL_intArray.own(&d->unperformed.pastedArray, 0, false);
   }
 
   // The tests without evidence, in handle order.

@@ -9,9 +9,8 @@ internal class DSL_factor {
   public double[] p;
 }
 
-// Exact inference on a network by variable elimination, with influence diagrams solved for their best policy:
-// the chance nodes' CPTs (a controlled node's cut from its parents), evidence, and each undecided decision
-// (temporal order) with its informational predecessors, observed just before it.
+// Exact inference by variable elimination on the CPTs (a controlled node's cut from its parents) and evidence;
+// each undecided decision (temporal order) follows its best policy for its predecessors, observed just before it.
 internal unsafe class DSL_model {
   private DSL_network* net;
   private int[] card;
@@ -21,7 +20,7 @@ internal unsafe class DSL_model {
   public Dictionary<int, double[]> decisionValues = new Dictionary<int, double[]>();
   public List<int> temporal, undecided;
   public Dictionary<int, int[]> predecessors = new Dictionary<int, int[]>();
-  // The undecided decisions and their predecessors in the order they are observed; position[d]: how many come before d.
+  // Undecided decisions and their predecessors as they are observed; position[d]: how many come before d.
   public List<int> sequence = new List<int>();
   public Dictionary<int, int> position = new Dictionary<int, int>();
 
@@ -31,9 +30,11 @@ internal unsafe class DSL_model {
     int[] all = DSL_network.handles(net);
     card = new int[net->nodes.count];
     foreach (int h in all) {
+      card[h] = DSL_node.count(DSL_network.node(net, h));
+    }
+    foreach (int h in all) {
       DSL_node* n = DSL_network.node(net, h);
       DSL_nodeValue* v = &n->valueData;
-      card[h] = DSL_node.count(n);
       int ev = (v->flags & 1) != 0 ? v->evidence : made != null && made.ContainsKey(h) ? made[h] : -1;
       if (ev >= 0) {
 	evidence[h] = new DSL_factor { vars = new[] { h }, p = Enumerable.Range(0, card[h]).Select(o => o == ev ? 1.0 : 0).ToArray() };
@@ -191,7 +192,7 @@ internal unsafe class DSL_model {
       decisionValues[d] = v;
       double[] p = new double[v.Length];
       for (int i = 0; i < v.Length; i += card[d]) {
-	p[i + Array.IndexOf(v, v.Skip(i).Take(card[d]).Max(), i)] = 1;
+	p[Array.IndexOf(v, v.Skip(i).Take(card[d]).Max(), i)] = 1;
       }
       policy[d] = new DSL_factor { vars = keep, p = p };
     }

@@ -22,9 +22,7 @@ internal unsafe struct DSL_network {
 
   // Frees the blocks the network holds, or, with copy, gives it copies of them.
   public static void own(DSL_network* net, bool copy) {
-    DSL_intArray.own((DSL_intArray*)&net->header.id, 0, copy);
-    DSL_intArray.own((DSL_intArray*)&net->header.name, 0, copy);
-    DSL_intArray.own((DSL_intArray*)&net->header.description, 0, copy);
+    DSL_header.own(&net->header, copy);
     DSL_intArray.own(&net->props.addresses, 1, copy);
     if (copy) {
       net->nodes.items = (int)NativeHeap.Copy((void*)net->nodes.items);
@@ -52,20 +50,11 @@ internal unsafe struct DSL_network {
   }
 
   public static int nextNode(DSL_network* net, int h) {
-    for (h++; h < net->nodes.count; h++) {
-      if (node(net, h) != null) {
-	return h;
-      }
-    }
-    return -1;
+    return handles(net).Where(x => x > h).DefaultIfEmpty(-1).First();
   }
 
   public static int[] handles(DSL_network* net) {
-    List<int> all = new List<int>();
-    for (int h = beginNode(net); h >= 0; h = nextNode(net, h)) {
-      all.Add(h);
-    }
-    return all.ToArray();
+    return Enumerable.Range(0, net->nodes.count).Where(h => node(net, h) != null).ToArray();
   }
 
   public static int findNode(DSL_network* net, string id) {
@@ -131,7 +120,7 @@ internal unsafe struct DSL_network {
     return r;
   }
 
-  // Adds a node of the given type; id null takes the first unused of Node1, Node2, ... Returns the handle, -1 when the id is taken.
+  // Adds a node (id null: the first unused NodeK); returns its handle, -1 when the id is taken.
   public static int addNode(DSL_network* net, int type, string id) {
     for (int k = 1; id == null; k++) {
       id = findNode(net, "Node" + k) < 0 ? "Node" + k : null;
@@ -161,10 +150,10 @@ internal unsafe struct DSL_network {
   public static void deleteNode(DSL_network* net, int h) {
     DSL_node* n = node(net, h);
     foreach (int c in DSL_intArray.toEA(&n->children)) {
-      deleteArc(net, h, c);
+      arc(net, h, c, false);
     }
     foreach (int p in parents(net, h)) {
-      deleteArc(net, p, h);
+      arc(net, p, h, false);
     }
     DSL_node.own(n, false);
     NativeHeap.Delete(n);
@@ -172,35 +161,22 @@ internal unsafe struct DSL_network {
     net->nodeCount--;
   }
 
-  // Adds the arc p -> c; -1 when it is there, would close a cycle, or leaves a utility for anything but a MAU
-  // node, or enters a MAU node from anything but a utility.
-  public static int addArc(DSL_network* net, int p, int c) {
+  // Adds (add) or deletes the arc p -> c; -1 for a missing arc, or one that is there, would close a cycle, leaves a
+  // utility for anything but a MAU node or enters a MAU node from anything but a utility.
+  public static int arc(DSL_network* net, int p, int c, bool add) {
     DSL_node* pn = node(net, p), cn = node(net, c);
-    int[] old = parents(net, c);
-    if (p == c || old.Contains(p) || ancestors(net, p).Contains(c) ||
-	DSL_node.isUtility(pn) != (cn->type == DSL_node.Mau)) {
+    int[] old = parents(net, c), children = DSL_intArray.toEA(&pn->children);
+    if (add ? p == c || old.Contains(p) || ancestors(net, p).Contains(c) || DSL_node.isUtility(pn) != (cn->type == DSL_node.Mau) : !old.Contains(p)) {
       return -1;
     }
-    DSL_intArray.set(&cn->parents, old.Append(p).ToArray());
-    DSL_intArray.set(&pn->children, DSL_intArray.toEA(&pn->children).Append(c).ToArray());
+    DSL_intArray.set(&cn->parents, add ? old.Append(p).ToArray() : old.Where(x => x != p).ToArray());
+    DSL_intArray.set(&pn->children, add ? children.Append(c).ToArray() : children.Where(x => x != c).ToArray());
     follow(net, cn, old, -1, 0, 0);
     return 0;
   }
 
-  public static int deleteArc(DSL_network* net, int p, int c) {
-    DSL_node* pn = node(net, p), cn = node(net, c);
-    int[] old = parents(net, c);
-    if (!old.Contains(p)) {
-      return -1;
-    }
-    DSL_intArray.set(&cn->parents, old.Where(x => x != p).ToArray());
-    DSL_intArray.set(&pn->children, DSL_intArray.toEA(&pn->children).Where(x => x != c).ToArray());
-    follow(net, cn, old, -1, 0, 0);
-    return 0;
-  }
-
-  // Inserts (delta 1) the outcome id at pos, or deletes (delta -1) the outcome at pos, with everything that
-  // follows the node's outcomes; -1 for a utility node, a taken id, a position out of range or fewer than two left.
+  // Inserts (delta 1) outcome id at pos or deletes (delta -1) the one at pos, with all that follows outcomes;
+  // -1 for a utility node, a taken id, a position out of range or fewer than two left.
   public static int changeOutcome(DSL_network* net, int h, int pos, int delta, string id) {
     DSL_node* n = node(net, h);
     string[] ids = DSL_stringArray.toEA(&n->outcomes);

@@ -4,15 +4,21 @@ using System.Linq;
 using System.Runtime.InteropServices;
 
 namespace Smile {
-// The identity that a network and a node's info begin with: addresses of id, name and description.
+// What a network and a node's info begin with: the addresses of id, name and description.
 [StructLayout(LayoutKind.Explicit, Size = 20)]
 internal struct DSL_header {
   [FieldOffset(8)] public int id;
   [FieldOffset(12)] public int name;
   [FieldOffset(16)] public int description;
+
+  public static unsafe void own(DSL_header* h, bool copy) {
+    for (int i = 0; i < 3; i++) {
+      DSL_intArray.own((DSL_intArray*)(&h->id + i), 0, copy);
+    }
+  }
 }
 
-// A node's info: its header, screen information (read by the wrapper), user properties and documentation.
+// A node's info: header, screen information (the wrapper's), user properties, documentation.
 [StructLayout(LayoutKind.Explicit, Size = 156)]
 internal struct DSL_nodeInfo {
   [FieldOffset(0)] public DSL_header header;
@@ -20,8 +26,8 @@ internal struct DSL_nodeInfo {
   [FieldOffset(148)] public DSL_stringArray docs;
 }
 
-// A node's value: evidence flags (1 evidence, 4 propagated evidence, 8 controlled), the nodes indexing the value,
-// the value itself, the evidence outcome and whether the value is valid.
+// A node's value: evidence flags (1 evidence, 4 propagated, 8 controlled), the nodes indexing the value, the value,
+// the evidence outcome and whether the value is valid.
 [StructLayout(LayoutKind.Explicit, Size = 44)]
 internal struct DSL_nodeValue {
   [FieldOffset(16)] public int flags;
@@ -46,8 +52,8 @@ internal struct DSL_extraDefinition {
   [FieldOffset(214)] public byte hasDefault;
 }
 
-// A node's definition: its table (probabilities, noisy parameters or utilities), and per parent the noisy-MAX
-// strengths (one permutation each), the noisy-adder distinguished outcome and the noisy-adder or MAU weight.
+// A node's definition: its table, and per parent the noisy-MAX strengths (a permutation each), the noisy-adder
+// distinguished outcome and the noisy-adder or MAU weight.
 [StructLayout(LayoutKind.Explicit, Size = 428)]
 internal struct DSL_nodeDefinition {
   [FieldOffset(0)] public DSL_doubleArray table;
@@ -58,8 +64,7 @@ internal struct DSL_nodeDefinition {
   [FieldOffset(424)] public int function;
 }
 
-// A node: the wrapper reads the addresses of its info (+8), value (+16) and extra definition (+24), which lie in
-// the node's own block, as does its definition.
+// A node: the wrapper reads the addresses of its info (+8), value (+16) and extra definition (+24), all in its block.
 [StructLayout(LayoutKind.Explicit, Size = 912)]
 internal unsafe struct DSL_node {
   [FieldOffset(0)] public int type;
@@ -103,8 +108,7 @@ internal unsafe struct DSL_node {
   public static void own(DSL_node* n, bool copy) {
     DSL_intArray*[] plain = { &n->parents, &n->children, &n->valueData.indexing, (DSL_intArray*)&n->valueData.values,
       &n->extraData.faults, (DSL_intArray*)&n->def.table, &n->def.strengths, &n->def.parentDist,
-      (DSL_intArray*)&n->def.weights, (DSL_intArray*)&n->infoData.header.id, (DSL_intArray*)&n->infoData.header.name,
-      (DSL_intArray*)&n->infoData.header.description, (DSL_intArray*)&n->extraData.question };
+      (DSL_intArray*)&n->def.weights, (DSL_intArray*)&n->extraData.question };
     DSL_intArray*[] strings = { &n->outcomes.addresses, &n->infoData.props.addresses, &n->infoData.docs.addresses,
       &n->extraData.fixes.addresses, &n->extraData.descriptions.addresses, &n->extraData.labels.addresses };
     for (int i = 0; i < plain.Length; i++) {
@@ -114,9 +118,10 @@ internal unsafe struct DSL_node {
       DSL_intArray.own(strings[i], 1, copy);
     }
     DSL_intArray.own((DSL_intArray*)&n->extraData.docs, 2, copy);
+    DSL_header.own(&n->infoData.header, copy);
   }
 
-  // Index of outcome o after the outcome at pos was inserted (delta 1) or deleted (delta -1); -1 for the deleted one.
+  // Outcome o's index after an outcome was inserted (delta 1) or deleted (-1) at pos; -1 for the deleted one.
   public static int fwd(int o, int pos, int delta) {
     return delta > 0 ? (o >= pos ? o + 1 : o) : (o == pos ? -1 : o > pos ? o - 1 : o);
   }

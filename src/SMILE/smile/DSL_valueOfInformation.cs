@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace Smile {
-// Value of information: the decisions (handle order) and actions (temporal order) of a network, the nodes whose
-// observation is valued, the decision made right after it, the point of view, and the values by indexing decision.
+// Value of information: decisions (handle order), actions (temporal order), the nodes whose observation is valued,
+// the decision made right after it, the point of view, and the values by indexing decision.
 internal unsafe struct DSL_valueOfInformation {
   public DSL_network* net;
   public DSL_holder<int> decisions, actions, allNodes, indexingNodes;
