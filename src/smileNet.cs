@@ -1119,9 +1119,7 @@ namespace Smile
     }
     public unsafe void SetOutcomeFix(int nodeHandle, int outcomeIndex, string treatment)
     {
-      DSL_extraDefinition* def = GetExtraDef(nodeHandle);
-      ValidateOutcomeIndex(nodeHandle, outcomeIndex);
-      DSL_stringArray.str((int*)def->fixes.addresses.items + outcomeIndex, treatment);
+      SetOutcomeText(&GetExtraDef(nodeHandle)->fixes, nodeHandle, outcomeIndex, treatment);
     }
     public string GetOutcomeDescription(string nodeId, string outcomeId)
     {
@@ -1155,9 +1153,7 @@ namespace Smile
     }
     public unsafe void SetOutcomeDescription(int nodeHandle, int outcomeIndex, string description)
     {
-      DSL_extraDefinition* def = GetExtraDef(nodeHandle);
-      ValidateOutcomeIndex(nodeHandle, outcomeIndex);
-      DSL_stringArray.str((int*)def->descriptions.addresses.items + outcomeIndex, description);
+      SetOutcomeText(&GetExtraDef(nodeHandle)->descriptions, nodeHandle, outcomeIndex, description);
     }
     public string GetOutcomeLabel(string nodeId, string outcomeId)
     {
@@ -1194,11 +1190,10 @@ namespace Smile
     {
       DSL_extraDefinition* def = GetExtraDef(nodeHandle);
       ValidateOutcomeIndex(nodeHandle, outcomeIndex);
-      string[] labels = DSL_stringArray.toEA(&def->labels);
-      int other = string.IsNullOrEmpty(label) ? -1 : Array.IndexOf(labels, label);
+      int other = string.IsNullOrEmpty(label) ? -1 : Array.IndexOf(DSL_stringArray.toEA(&def->labels), label);
       if (0 <= other && other != outcomeIndex)
         return false;
-      DSL_stringArray.str((int*)def->labels.addresses.items + outcomeIndex, label);
+      SetOutcomeText(&def->labels, nodeHandle, outcomeIndex, label);
       return true;
     }
     public bool IsFaultOutcome(string nodeId, string outcomeId)
@@ -1368,7 +1363,7 @@ namespace Smile
       DSL_node* node = ValidateNodeHandle(nodeHandle);
       if ((int)NodeType.NoisyAdder != node->type)
         throw new SmileException("Node " + GetNodeId(nodeHandle) + " is not a noisy-adder node");
-      return (DSL_nodeDefinition*)node->definition;
+      return &node->def;
     }
     // Returns the strengths of all the parents of a noisy-MAX node, and where the given parent's begin.
     internal unsafe int[] GetNoisyMaxStrengths(int nodeHandle, int parentIndex, out int offset)
@@ -1379,6 +1374,12 @@ namespace Smile
       ValidateParentIndex(nodeHandle, parentIndex);
       offset = GetParents(nodeHandle).Take(parentIndex).Sum(p => GetOutcomeCount(p));
       return DSL_intArray.toEA(&node->def.strengths);
+    }
+    // Sets the text of an outcome in one of the node's per-outcome texts.
+    internal unsafe void SetOutcomeText(DSL_stringArray* texts, int nodeHandle, int outcomeIndex, string text)
+    {
+      ValidateOutcomeIndex(nodeHandle, outcomeIndex);
+      DSL_stringArray.str((int*)texts->addresses.items + outcomeIndex, text);
     }
     internal unsafe string[] HandlesToIds(DSL_intArray* handles)
     {

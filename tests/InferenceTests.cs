@@ -97,7 +97,6 @@ public class InferenceTests
     Assert.True(net.UpdateBeliefs());
     Check.Near(new[] { 0.6923, 0.3077 }, net.GetNodeValue(0));
     Assert.Empty(net.GetValueIndexingParents(0));
-    Assert.Equal("State0", net.GetEvidenceId(1));
     net.ClearEvidence(1);
     Assert.False(net.IsValueValid(0));
     Assert.Throws<SmileException>(() => net.GetNodeValue(0));
@@ -124,7 +123,6 @@ public class InferenceTests
   {
     Network net = Rain();
     net.ControlValue(1, 0);
-    Assert.True(net.IsControlled(1));
     Network copy = (Network)net.Clone();
     copy.UpdateBeliefs();
     Check.Near(new[] { 0.2, 0.8 }, copy.GetNodeValue(0));

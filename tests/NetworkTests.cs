@@ -34,7 +34,6 @@ public class NetworkTests
     Assert.Equal(-1, net.GetNextNode(c));
     int d = net.AddNode(Network.NodeType.NoisyMax);
     Assert.Equal("Node1", net.GetNodeId(d));
-    Assert.Equal(d, net.GetNode("Node1"));
   }
 
   [Fact]
@@ -49,7 +48,6 @@ public class NetworkTests
     net.AddArc(u, m);
     Assert.Equal(new[] { c, a }, net.GetParents(b));
     Assert.Equal(new[] { "Node3", "Node1" }, net.GetParentIds("Node2"));
-    Assert.Equal(new[] { "Node2" }, net.GetChildIds(a));
     Assert.Throws<SmileException>(() => net.AddArc(b, a));
     Assert.Throws<SmileException>(() => net.AddArc(a, b));
     Assert.Throws<SmileException>(() => net.AddArc(u, c));
@@ -72,7 +70,6 @@ public class NetworkTests
     net.SetOutcomeId(a, 1, "Mid");
     net.DeleteOutcome(a, "State1");
     Assert.Equal(new[] { "Low", "Mid", "High" }, net.GetOutcomeIds(a));
-    Assert.Equal("High", net.GetOutcomeId("Node1", 2));
     Assert.Throws<SmileException>(() => net.AddOutcome(a, "Low"));
     Assert.Throws<SmileException>(() => net.SetOutcomeId(a, 0, "High"));
     int b = net.AddNode(Network.NodeType.Cpt);

@@ -28,7 +28,7 @@ internal unsafe struct DIAG_network {
     DSL_intArray.set(&d->faultNodes, nodes.ToArray());
     DSL_intArray.set(&d->faultStates, states.ToArray());
     findUnperformed(d);
-    DSL_network.update(net);
+    new DSL_model(net, null, -1, null).update();
     int fault = findMostLikelyFault(d);
     DSL_holder<int>.set(&d->pursuedFaults, fault < 0 ? new int[0] : new[] { fault });
   }

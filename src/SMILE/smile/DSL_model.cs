@@ -14,6 +14,7 @@ internal class DSL_factor {
 internal unsafe class DSL_model {
   private DSL_network* net;
   private int[] card;
+  private List<int> order = new List<int>();
   private List<DSL_factor> cpts = new List<DSL_factor>();
   private Dictionary<int, DSL_factor> evidence = new Dictionary<int, DSL_factor>();
   private Dictionary<int, DSL_factor> policy = new Dictionary<int, DSL_factor>();
@@ -30,10 +31,10 @@ internal unsafe class DSL_model {
     int[] all = DSL_network.handles(net);
     card = new int[net->nodes.count];
     foreach (int h in all) {
-      card[h] = DSL_node.count(DSL_network.node(net, h));
+      card[h] = DSL_node.count(node(h));
     }
     foreach (int h in all) {
-      DSL_node* n = DSL_network.node(net, h);
+      DSL_node* n = node(h);
       DSL_nodeValue* v = &n->valueData;
       int ev = (v->flags & 1) != 0 ? v->evidence : made != null && made.ContainsKey(h) ? made[h] : -1;
       if (ev >= 0) {
@@ -49,7 +50,23 @@ internal unsafe class DSL_model {
 	}
       }
     }
-    List<int> left = all.Where(h => DSL_network.node(net, h)->type == DSL_node.List).ToList();
+    // The elimination order: repeatedly the node of fewest neighbours in the moral graph, its neighbours then linked.
+    Dictionary<int, HashSet<int>> adj = all.Where(h => !DSL_node.isUtility(node(h))).ToDictionary(h => h, h => new HashSet<int>());
+    foreach (int[] scope in cpts.Select(f => f.vars).Concat(all.Where(h => node(h)->type == DSL_node.Table).Select(h => DSL_network.parents(net, h)))) {
+      foreach (int a in scope) {
+	adj[a].UnionWith(scope.Where(b => b != a));
+      }
+    }
+    while (adj.Count > 0) {
+      int v = adj.Keys.OrderBy(x => adj[x].Count).First();
+      foreach (int a in adj[v]) {
+	adj[a].UnionWith(adj[v].Where(b => b != a));
+	adj[a].Remove(v);
+      }
+      adj.Remove(v);
+      order.Add(v);
+    }
+    List<int> left = all.Where(h => node(h)->type == DSL_node.List).ToList();
     Dictionary<int, HashSet<int>> up = left.ToDictionary(d => d, d => DSL_network.ancestors(net, d));
     temporal = new List<int>();
     while (left.Count > 0) {
@@ -59,7 +76,7 @@ internal unsafe class DSL_model {
     }
     undecided = temporal.Where(d => !evidence.ContainsKey(d)).ToList();
     foreach (int d in temporal) {
-      predecessors[d] = DSL_network.parents(net, d).Where(p => DSL_node.isChance(DSL_network.node(net, p)) && !evidence.ContainsKey(p))
+      predecessors[d] = DSL_network.parents(net, d).Where(p => DSL_node.isChance(node(p)) && !evidence.ContainsKey(p))
 	.Concat(d == decision ? observed : new int[0]).Distinct().ToArray();
       if (undecided.Contains(d)) {
 	sequence.AddRange(predecessors[d].Except(sequence).ToList());
@@ -69,6 +86,10 @@ internal unsafe class DSL_model {
 	sequence.Add(d);
       }
     }
+  }
+
+  private DSL_node* node(int h) {
+    return DSL_network.node(net, h);
   }
 
   // The CPT of a chance node: its table, or for a noisy node the one that its parameters stand for.
@@ -138,30 +159,24 @@ internal unsafe class DSL_model {
     return new DSL_factor { vars = keep, p = r };
   }
 
-  // Variable elimination: the product of fs summed over every node but keep, eliminating first the node whose
-  // elimination makes the smallest table.
+  // Variable elimination: the product of fs summed over every node but keep.
   public DSL_factor query(List<DSL_factor> fs, int[] keep) {
     fs = new List<DSL_factor>(fs);
-    while (true) {
-      List<int> vars = fs.SelectMany(f => f.vars).Distinct().Where(v => !keep.Contains(v)).ToList();
-      if (vars.Count == 0) {
-	return combine(fs, keep);
-      }
-      Func<int, IEnumerable<int>> around = v => fs.Where(f => f.vars.Contains(v)).SelectMany(f => f.vars).Distinct();
-      int best = vars.OrderBy(v => around(v).Aggregate(1L, (a, u) => a * card[u])).First();
-      List<DSL_factor> with = fs.Where(f => f.vars.Contains(best)).ToList();
+    foreach (int v in order.Where(v => !keep.Contains(v))) {
+      List<DSL_factor> with = fs.Where(f => f.vars.Contains(v)).ToList();
       fs.RemoveAll(with.Contains);
-      fs.Add(combine(with, with.SelectMany(f => f.vars).Distinct().Where(u => u != best).ToArray()));
+      fs.Add(combine(with, with.SelectMany(f => f.vars).Distinct().Where(u => u != v).ToArray()));
     }
+    return combine(fs, keep);
   }
 
   // The Table nodes that utility node h (-1: the total utility) sums, with their weights.
   public IEnumerable<KeyValuePair<int, double>> linear(int h) {
     if (h < 0) {
-      return DSL_network.handles(net).Where(u => DSL_node.isUtility(DSL_network.node(net, u)) &&
-	DSL_intArray.toEA(&DSL_network.node(net, u)->children).Length == 0).SelectMany(linear);
+      return DSL_network.handles(net).Where(u => DSL_node.isUtility(node(u)) &&
+	node(u)->children.count == 0).SelectMany(linear);
     }
-    DSL_node* n = DSL_network.node(net, h);
+    DSL_node* n = node(h);
     if (n->type == DSL_node.Table) {
       return new[] { new KeyValuePair<int, double>(h, 1) };
     }
@@ -173,7 +188,7 @@ internal unsafe class DSL_model {
   public double[] expected(List<DSL_factor> fs, int[] keep, int h) {
     double[] z = query(fs, keep).p, r = new double[z.Length];
     foreach (KeyValuePair<int, double> t in linear(h)) {
-      DSL_factor u = new DSL_factor { vars = DSL_network.parents(net, t.Key), p = DSL_doubleArray.toEA(&DSL_network.node(net, t.Key)->def.table) };
+      DSL_factor u = new DSL_factor { vars = DSL_network.parents(net, t.Key), p = DSL_doubleArray.toEA(&node(t.Key)->def.table) };
       double[] e = query(fs.Append(u).ToList(), keep).p;
       for (int i = 0; i < r.Length; i++) {
 	r[i] += t.Value * e[i];
@@ -212,9 +227,9 @@ internal unsafe class DSL_model {
     solve();
     bool best = net->idAlgorithm == 1;
     int[] all = DSL_network.handles(net);
-    bool targets = all.Any(h => DSL_network.node(net, h)->target != 0);
-    foreach (int h in all.Where(h => !targets || DSL_network.node(net, h)->target != 0)) {
-      DSL_node* n = DSL_network.node(net, h);
+    bool targets = all.Any(h => node(h)->target != 0);
+    foreach (int h in all.Where(h => !targets || node(h)->target != 0)) {
+      DSL_node* n = node(h);
       HashSet<int> up = DSL_network.ancestors(net, h);
       int[] index = best ? new int[0] : sequence.Where(up.Contains).ToArray();
       double[] v;

@@ -85,10 +85,6 @@ internal unsafe struct DSL_network {
     }
   }
 
-  public static int update(DSL_network* net) {
-    return new DSL_model(net, null, -1, null).update();
-  }
-
   // Sets the evidence flags of node h (1 observed, 9 controlled, 0 none) and its outcome.
   public static void setEvidence(DSL_network* net, int h, int outcome, int flags) {
     DSL_nodeValue* v = &node(net, h)->valueData;
@@ -122,10 +118,11 @@ internal unsafe struct DSL_network {
 
   // Adds a node (id null: the first unused NodeK); returns its handle, -1 when the id is taken.
   public static int addNode(DSL_network* net, int type, string id) {
+    HashSet<string> ids = new HashSet<string>(handles(net).Select(h => DSL_stringArray.str(node(net, h)->infoData.header.id)));
     for (int k = 1; id == null; k++) {
-      id = findNode(net, "Node" + k) < 0 ? "Node" + k : null;
+      id = ids.Contains("Node" + k) ? null : "Node" + k;
     }
-    if (findNode(net, id) >= 0) {
+    if (ids.Contains(id)) {
       return -1;
     }
     DSL_node* n = (DSL_node*)NativeHeap.New(sizeof(DSL_node));

@@ -72,7 +72,6 @@ internal unsafe struct DSL_node {
   [FieldOffset(8)] public int info;
   [FieldOffset(12)] public int target;
   [FieldOffset(16)] public int value;
-  [FieldOffset(20)] public int definition;
   [FieldOffset(24)] public int extra;
   [FieldOffset(28)] public DSL_intArray parents;
   [FieldOffset(36)] public DSL_intArray children;
@@ -96,12 +95,11 @@ internal unsafe struct DSL_node {
     return n->outcomes.addresses.count;
   }
 
-  // Points the node's info, value, extra and definition addresses into its block.
+  // Points the node's info, value and extra addresses into its block.
   public static void link(DSL_node* n) {
     n->info = (int)&n->infoData;
     n->value = (int)&n->valueData;
     n->extra = (int)&n->extraData;
-    n->definition = (int)&n->def;
   }
 
   // Frees the blocks the node holds, or, with copy, gives it copies of them.
