@@ -507,9 +507,10 @@ namespace Smile
       int parent = ValidateParentIndex(nodeHandle, parentIndex);
       if (!strengths.OrderBy(s => s).SequenceEqual(Enumerable.Range(0, GetOutcomeCount(parent))))
         throw new SmileException("Strengths of parent " + GetNodeId(parent) + " of node " + GetNodeId(nodeHandle) + " must order its outcomes");
+      double[] definition = GetNodeDefinition(nodeHandle);
       strengths.CopyTo(all, offset);
       DSL_intArray.set(&ValidateNodeHandle(nodeHandle)->def.strengths, all);
-      DSL_network.invalidate(net);
+      DSL_network.definition(net, ValidateNodeHandle(nodeHandle), definition);
     }
     // Returns noisy-adder function.
     public NoisyAdderFunction GetNoisyAdderFunction(string nodeId)
@@ -565,7 +566,7 @@ namespace Smile
       DSL_nodeDefinition* def = GetNoisyAdderDef(nodeHandle);
       ValidateOutcomeIndex(nodeHandle, outcomeIndex);
       def->distinguished = outcomeIndex;
-      DSL_network.invalidate(net);
+      DSL_network.follow(net, ValidateNodeHandle(nodeHandle), GetParents(nodeHandle), -1, 0, 0);
     }
     // Returns the distinguished outcome of parent nodes.
     public int GetNoisyParentDistinguishedOutcome(string nodeId, int parentIndex)
@@ -637,7 +638,7 @@ namespace Smile
       DSL_nodeDefinition* def = GetNoisyAdderDef(nodeHandle);
       ValidateOutcomeIndex(ValidateParentIndex(nodeHandle, parentIndex), parentOutcomeIndex);
       ((int*)def->parentDist.items)[parentIndex] = parentOutcomeIndex;
-      DSL_network.invalidate(net);
+      DSL_network.follow(net, ValidateNodeHandle(nodeHandle), GetParents(nodeHandle), -1, 0, 0);
     }
     // Returns the weight of a parent node.
     public double GetNoisyParentWeight(string nodeId, string parentId)

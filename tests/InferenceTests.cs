@@ -62,7 +62,9 @@ public class InferenceTests
     // P(x = 1) = (0.3 * 0.2 + 0.7) * (0.5 * 0.4 + 0.5) * 0.9
     Check.Near(new[] { 0.5212, 0.4788 }, net.GetNodeValue(x));
     net.SetNoisyParentStrengths(x, "Node2", new[] { 1, 0 });
-    Check.Near(new[] { 0, 1, 0.8, 0.2 }, net.GetNodeDefinition(x)[0..4]);
+    net.UpdateBeliefs();
+    // the first columns now stand for outcomes 1 and 0 of the parent: P(x = 1) = (0.3 + 0.7 * 0.2) * 0.7 * 0.9
+    Check.Near(new[] { 0.7228, 0.2772 }, net.GetNodeValue(x));
     Assert.Throws<SmileException>(() => net.SetNoisyParentStrengths(x, 0, new[] { 1, 1 }));
     Assert.Throws<SmileException>(() => net.GetNoisyParentWeight(x, 0));
   }

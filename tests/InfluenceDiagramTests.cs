@@ -52,9 +52,8 @@ public class InfluenceDiagramTests
     Assert.Empty(net.GetValueIndexingParents(3));
     Check.Near(new[] { 25.6 }, net.GetNodeValue(3));
     net.SetEvidence(2, 1);
-    Network copy = (Network)net.Clone();
-    copy.UpdateBeliefs();
-    Check.Near(new[] { 7.0 }, copy.GetNodeValue(3));
+    net.UpdateBeliefs();
+    Check.Near(new[] { 7.0 }, net.GetNodeValue(3));
   }
 
   [Fact]

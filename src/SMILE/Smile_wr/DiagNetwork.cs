@@ -91,10 +91,10 @@ public partial class DiagNetwork : IDisposable {
   
   public int GetFaultNode(int faultIndex) {
     unsafe {
-      if (faultIndex < 0 || faultIndex >= diagnet->faultNodes.count) {
+      if (faultIndex < 0 || faultIndex >= diagnet->faults.count / 2) {
 	throw new SmileException("Invalid fault index " + faultIndex);
       }
-      return ((int*)diagnet->faultNodes.items)[faultIndex];
+      return ((int*)diagnet->faults.items)[2 * faultIndex];
     }
   }
   
@@ -179,7 +179,7 @@ public partial class DiagNetwork : IDisposable {
     Results results = new Results();
     unsafe {
       results.testInfo = DIAG_network.rankTests(diagnet);
-      results.faultInfo = DIAG_network.faults(diagnet);
+      results.faultInfo = DIAG_network.rankFaults(diagnet);
     }
     return results;
   }

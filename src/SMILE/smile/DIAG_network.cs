@@ -3,30 +3,26 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace Smile {
-// Diagnosis on a network: its faults (fault outcomes of Target nodes, as node and outcome), its tests
+// Diagnosis on a network: its faults (fault outcomes of Target nodes, as node and outcome pairs), its tests
 // (Observation nodes; those without evidence are unperformed) and the pursued fault.
 internal unsafe struct DIAG_network {
   public DSL_network* net;
   public bool DSep;
-  public DSL_intArray faultNodes, faultStates;
+  public DSL_intArray faults;
   public DSL_holder<int> pursuedFaults;
   public DSL_holder<int> unperformed;
 
   // Links the network, collects its faults and tests, updates the beliefs and pursues the most likely fault.
   public static void construct(DIAG_network* d, DSL_network* net) {
     d->net = net;
-    List<int> nodes = new List<int>(), states = new List<int>();
+    List<int> faults = new List<int>();
     foreach (int h in DSL_network.handles(net).Where(h => DSL_network.node(net, h)->extraData.diagType == 0)) {
-      int[] faults = DSL_intArray.toEA(&DSL_network.node(net, h)->extraData.faults);
-      for (int s = 0; s < faults.Length; s++) {
-	if (faults[s] != 0) {
-	  nodes.Add(h);
-	  states.Add(s);
-	}
+      int[] flags = DSL_intArray.toEA(&DSL_network.node(net, h)->extraData.faults);
+      for (int s = 0; s < flags.Length; s++) {
+	faults.AddRange(flags[s] != 0 ? new[] { h, s } : new int[0]);
       }
     }
-    DSL_intArray.set(&d->faultNodes, nodes.ToArray());
-    DSL_intArray.set(&d->faultStates, states.ToArray());
+    DSL_intArray.set(&d->faults, faults.ToArray());
     findUnperformed(d);
     new DSL_model(net, null, -1, null).update();
     int fault = findMostLikelyFault(d);
@@ -34,8 +30,7 @@ internal unsafe struct DIAG_network {
   }
 
   public static void Destruct(DIAG_network* d) {
-    DSL_intArray.own(&d->faultNodes, 0, false);
-    DSL_intArray.own(&d->faultStates, 0, false);
+    DSL_intArray.own(&d->faults, 0, false);
     DSL_intArray.own(&d->pursuedFaults.pastedArray, 0, false);
     DSL_intArray.own(&d->unperformed.pastedArray, 0, false);
   }
@@ -58,30 +53,31 @@ internal unsafe struct DIAG_network {
   }
 
   public static int getFaultIndex(DIAG_network* d, int node, int outcome) {
-    int[] nodes = DSL_intArray.toEA(&d->faultNodes), states = DSL_intArray.toEA(&d->faultStates);
-    return Enumerable.Range(0, nodes.Length).Where(i => nodes[i] == node && states[i] == outcome).DefaultIfEmpty(-1).First();
+    int[] f = DSL_intArray.toEA(&d->faults);
+    return Enumerable.Range(0, f.Length / 2).Where(i => f[2 * i] == node && f[2 * i + 1] == outcome).DefaultIfEmpty(-1).First();
   }
 
   // The fault's posterior probability; NotRelevant when its node's value is not valid.
   public static double probability(DIAG_network* d, int fault) {
-    DSL_node* n = DSL_network.node(d->net, ((int*)d->faultNodes.items)[fault]);
-    return n->valueData.valid == 0 ? DiagNetwork.NotRelevant : ((double*)n->valueData.values.items)[((int*)d->faultStates.items)[fault]];
+    int* f = (int*)d->faults.items + 2 * fault;
+    DSL_node* n = DSL_network.node(d->net, f[0]);
+    return n->valueData.valid == 0 ? DiagNetwork.NotRelevant : ((double*)n->valueData.values.items)[f[1]];
   }
 
   // The fault of highest probability, the lowest index on ties; -1 without faults.
   public static int findMostLikelyFault(DIAG_network* d) {
     int best = -1;
-    for (int i = 0; i < d->faultNodes.count; i++) {
+    for (int i = 0; i < d->faults.count / 2; i++) {
       best = best < 0 || probability(d, i) > probability(d, best) ? i : best;
     }
     return best;
   }
 
-  public static FaultInfo[] faults(DIAG_network* d) {
+  public static FaultInfo[] rankFaults(DIAG_network* d) {
     int pursued = getPursuedFault(d);
-    FaultInfo[] r = new FaultInfo[d->faultNodes.count];
+    FaultInfo[] r = new FaultInfo[d->faults.count / 2];
     for (int i = 0; i < r.Length; i++) {
-      r[i] = new FaultInfo { index = i, node = ((int*)d->faultNodes.items)[i], state = ((int*)d->faultStates.items)[i],
+      r[i] = new FaultInfo { index = i, node = ((int*)d->faults.items)[2 * i], state = ((int*)d->faults.items)[2 * i + 1],
 	probability = probability(d, i), isPursued = i == pursued };
     }
     Array.Sort(r);
@@ -92,6 +88,7 @@ internal unsafe struct DIAG_network {
   // strength, the entropy it removes; with DSep, a test d-separated from the fault is NotRelevant.
   public static TestInfo[] rankTests(DIAG_network* d) {
     DSL_network* net = d->net;
+    findUnperformed(d);
     int fault = getPursuedFault(d);
     int[] tests = DSL_intArray.toEA(&d->unperformed.pastedArray);
     TestInfo[] r = new TestInfo[tests.Length];
@@ -103,7 +100,7 @@ internal unsafe struct DIAG_network {
 	r[i].strength = DiagNetwork.NotAvailable;
 	continue;
       }
-      int n = ((int*)d->faultNodes.items)[fault], s = ((int*)d->faultStates.items)[fault], k = DSL_node.count(DSL_network.node(net, n));
+      int n = ((int*)d->faults.items)[2 * fault], s = ((int*)d->faults.items)[2 * fault + 1], k = DSL_node.count(DSL_network.node(net, n));
       if (d->DSep && separated(net, tests[i], n)) {
 	r[i].strength = DiagNetwork.NotRelevant;
 	continue;

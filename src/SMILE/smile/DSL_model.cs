@@ -76,11 +76,9 @@ internal unsafe class DSL_model {
     }
     undecided = temporal.Where(d => !evidence.ContainsKey(d)).ToList();
     foreach (int d in temporal) {
-      predecessors[d] = DSL_network.parents(net, d).Where(p => DSL_node.isChance(node(p)) && !evidence.ContainsKey(p))
-	.Concat(d == decision ? observed : new int[0]).Distinct().ToArray();
-      if (undecided.Contains(d)) {
-	sequence.AddRange(predecessors[d].Except(sequence).ToList());
-      }
+      predecessors[d] = !undecided.Contains(d) ? new int[0] : DSL_network.parents(net, d).Where(p => DSL_node.isChance(node(p)) &&
+	(node(p)->valueData.flags & 1) == 0).Concat(d == decision ? observed : new int[0]).Distinct().ToArray();
+      sequence.AddRange(predecessors[d].Except(sequence).ToList());
       position[d] = sequence.Count;
       if (undecided.Contains(d)) {
 	sequence.Add(d);

@@ -101,10 +101,9 @@ internal unsafe struct DSL_network {
     int size = Math.Max(1, DSL_node.count(n)), start = 0;
     int[] col = Enumerable.Range(0, t.Length / size).ToArray(), s = DSL_intArray.toEA(&n->def.strengths);
     foreach (int p in n->type == DSL_node.NoisyMax ? parents(net, n->handle) : new int[0]) {
-      for (int j = 0, k = DSL_node.count(node(net, p)); j < k; j++) {
-	col[start + j] = start + s[start + j];
+      for (int b = start, j = start, k = start += DSL_node.count(node(net, p)); j < k; j++) {
+	col[j] = b + s[j];
       }
-      start += DSL_node.count(node(net, p));
     }
     for (int e = 0; e < col.Length; e++) {
       Array.Copy(v ?? t, (v == null ? col[e] : e) * size, v == null ? r : t, (v == null ? e : col[e]) * size, size);
@@ -156,6 +155,7 @@ internal unsafe struct DSL_network {
     NativeHeap.Delete(n);
     ((int*)net->nodes.items)[h] = 0;
     net->nodeCount--;
+    invalidate(net);
   }
 
   // Adds (add) or deletes the arc p -> c; -1 for a missing arc, or one that is there, would close a cycle, leaves a
@@ -206,7 +206,8 @@ internal unsafe struct DSL_network {
   }
 
   // Rebuilds node c's definition for its parents and outcomes now, from the one it had over the parents `old`
-  // (null: a new node), where node h's outcomes changed at pos by delta; numbers that still apply are kept.
+  // (null: a new node), where node h's outcomes changed at pos by delta; numbers that still apply are kept but
+  // in each noisy parent's distinguished column.
   public static void follow(DSL_network* net, DSL_node* c, int[] old, int h, int pos, int delta) {
     DSL_nodeDefinition* d = &c->def;
     int[] pa = parents(net, c->handle), dist = DSL_intArray.toEA(&d->parentDist), str = DSL_intArray.toEA(&d->strengths);
@@ -235,13 +236,15 @@ internal unsafe struct DSL_network {
       nw.Add(j < 0 ? 1 : weights[j]);
       if (noisy) {
 	double[] block = take(net, table, before * oldCard(self), j < 0 ? null : new int[] { pa[i], self }, new int[] { pa[i], self }, h, pos, delta);
-	for (int x = 0; x < k; x++) {
-	  column(block, x * n, n, x == (type == DSL_node.NoisyMax ? s[k - 1] : nd[i]) ? hot : -1);
+	for (int x = 0, fixedColumn = type == DSL_node.NoisyMax ? s[k - 1] : nd[i]; x < k; x++) {
+	  if (x == fixedColumn) {
+	    Array.Fill(block, double.NaN, x * n, n);
+	  }
+	  column(block, x * n, n, x == fixedColumn ? hot : -1);
 	}
 	nt.AddRange(block);
       }
     }
-    int[] axes = pa.Append(self).ToArray(), oldAxes = old == null ? null : old.Append(self).ToArray();
     if (noisy) {
       double[] leak = take(net, table, old == null ? 0 : old.Sum(oldCard) * oldCard(self), old == null ? null : new int[] { self }, new int[] { self }, h, pos, delta);
       column(leak, 0, n, hot);
@@ -251,7 +254,7 @@ internal unsafe struct DSL_network {
       nt.AddRange(take(net, table, 0, old, pa, h, pos, delta).Select(x => double.IsNaN(x) ? 0 : x));
     }
     else if (DSL_node.isChance(c)) {
-      double[] cpt = take(net, table, 0, oldAxes, axes, h, pos, delta);
+      double[] cpt = take(net, table, 0, old?.Append(self).ToArray(), pa.Append(self).ToArray(), h, pos, delta);
       for (int x = 0; x < cpt.Length; x += n) {
 	column(cpt, x, n, type == DSL_node.TruthTable && old == null ? 0 : -1);
       }

@@ -11,14 +11,13 @@ internal static unsafe class NativeHeap {
   private const long ArenaSize = 1L << 30;
   private static byte* next, end;
   private static readonly IntPtr[] free = new IntPtr[40];
-  private static readonly object sync = new object();
 
   public static void* New(long bytes) {
     int c = 4;
     while ((1L << c) < bytes + 8) {
       c++;
     }
-    lock (sync) {
+    lock (free) {
       byte* b = (byte*)free[c];
       if (b != null) {
 	free[c] = *(IntPtr*)(b + 8);
@@ -52,7 +51,7 @@ internal static unsafe class NativeHeap {
       return;
     }
     byte* b = (byte*)p - 8;
-    lock (sync) {
+    lock (free) {
       *(IntPtr*)p = free[*(int*)b];
       free[*(int*)b] = (IntPtr)b;
     }
