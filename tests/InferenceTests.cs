@@ -87,6 +87,8 @@ public class InferenceTests
     net.SetEvidence(q, 1);
     net.UpdateBeliefs();
     Check.Near(new[] { 0.9, 0.1 }, net.GetNodeValue(y));
+    net.SetNoisyParentDistinguishedOutcome(y, 0, 0);
+    Check.Near(new[] { 0, 1.0 }, net.GetNodeDefinition(y)[0..2]);
   }
 
   [Fact]
