@@ -27,7 +27,7 @@ internal unsafe struct DSL_network {
     if (copy) {
       net->nodes.items = (int)NativeHeap.Copy((void*)net->nodes.items);
     }
-    for (int h = beginNode(net); h >= 0; h = nextNode(net, h)) {
+    foreach (int h in handles(net)) {
       DSL_node* n = copy ? (DSL_node*)NativeHeap.Copy(node(net, h)) : node(net, h);
       DSL_node.own(n, copy);
       DSL_node.link(n);
