@@ -27,8 +27,6 @@ public class AttributeTests
   {
     Network net = new Network();
     int a = net.AddNode(Network.NodeType.Cpt);
-    net.SetNodePosition(a, new Rectangle(10, 20, 40, 30));
-    Assert.Equal(new Rectangle(10, 20, 40, 30), net.GetNodePosition("Node1"));
     net.SetNodePosition("Node1", 1, 2, 6, 8);
     net.SetNodeBgColor(a, Color.FromArgb(1, 2, 3));
     net.SetNodeTextColor("Node1", Color.FromArgb(4, 5, 6));

@@ -25,6 +25,9 @@ public class DiagnosisTests
     Assert.Equal(new[] { strong, weak, other }, results.testInfo.Select(i => i.nodeHandle));
     // H(0.2) - expected entropy after the test, in bits
     Check.Near(new[] { 0.3578, 0.0186, 0 }, results.testInfo.Select(i => i.strength).ToArray());
+    // expected |P(f | test) - 0.2|: 0.26 * 0.4923 + 0.74 * 0.173
+    diag.MultiFaultAlgorithm = DiagNetwork.MultiFaultAlgorithmType.Marginal1;
+    Check.Near(new[] { 0.256, 0.064, 0 }, diag.Update().testInfo.Select(i => i.strength).ToArray());
     diag.DSep = true;
     Assert.Equal(DiagNetwork.NotRelevant, diag.Update().testInfo[2].strength);
     diag.InstantiateObservation(strong, 1);

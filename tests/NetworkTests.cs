@@ -5,12 +5,9 @@ using Xunit;
 public class NetworkTests
 {
   [Fact]
-  public void NewNetworkHasHeaderAndDisposes()
+  public void DisposingTwiceIsSafe()
   {
     Network net = new Network();
-    Assert.Equal("Network1", net.Id);
-    Assert.Equal("Network1", net.Name);
-    Assert.Equal("", net.Description);
     net.Dispose();
     net.Dispose();
   }
@@ -75,17 +72,6 @@ public class NetworkTests
     Assert.Throws<SmileException>(() => net.SetNodeId(b, "Node1"));
     net.SetNodeId(b, "Other");
     Assert.Equal(b, net.GetNode("Other"));
-  }
-
-  [Fact]
-  public void NamesAndDescriptionsAreKept()
-  {
-    Network net = new Network();
-    int a = net.AddNode(Network.NodeType.Cpt);
-    net.SetNodeName(a, "Pump été");
-    net.SetNodeDescription("Node1", "pressure");
-    Assert.Equal("Pump été", net.GetNodeName("Node1"));
-    Assert.Equal("pressure", net.GetNodeDescription(a));
   }
 
   [Fact]

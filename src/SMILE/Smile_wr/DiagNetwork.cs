@@ -9,11 +9,11 @@ public partial class DiagNetwork : IDisposable {
       throw new SmileException("DiagNetwork needs a network");
     }
     this.net = net;
-    multiFaultAlgorithm = MultiFaultAlgorithmType.IndependenceAtLeastOne;
     unsafe {
       diagnet = (DIAG_network*)NativeHeap.New(sizeof(DIAG_network));
       DIAG_network.construct(diagnet, net._GetDslNet());
     }
+    MultiFaultAlgorithm = MultiFaultAlgorithmType.IndependenceAtLeastOne;
   }
   
   public virtual void Dispose() {
@@ -49,6 +49,9 @@ public partial class DiagNetwork : IDisposable {
     }
     set {
       multiFaultAlgorithm = value;
+      unsafe {
+	diagnet->multiFaultAlgorithm = (int)value;
+      }
     }
   }
   

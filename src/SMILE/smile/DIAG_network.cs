@@ -8,6 +8,7 @@ namespace Smile {
 internal unsafe struct DIAG_network {
   public DSL_network* net;
   public bool DSep;
+  public int multiFaultAlgorithm;
   public DSL_intArray faults;
   public DSL_holder<int> pursuedFaults;
   public DSL_holder<int> unperformed;
@@ -85,7 +86,8 @@ internal unsafe struct DIAG_network {
   }
 
   // Each unperformed test with the expected entropy (bits) of the pursued fault after it is observed, and its
-  // strength, the entropy it removes; with DSep, a test d-separated from the fault is NotRelevant.
+  // strength: the entropy it removes, or under Marginal1 (Marginal2) the expected absolute (squared) change of the
+  // fault's probability; with DSep, a test d-separated from the fault is NotRelevant.
   public static TestInfo[] rankTests(DIAG_network* d) {
     DSL_network* net = d->net;
     findUnperformed(d);
@@ -106,13 +108,14 @@ internal unsafe struct DIAG_network {
 	continue;
       }
       double[] joint = m.query(m.factors(x => true, -1), new[] { tests[i], n }).p;
-      double all = joint.Sum(), before = 0;
+      double all = joint.Sum(), before = joint.Where((p, j) => j % k == s).Sum() / all, change = 0;
+      int power = d->multiFaultAlgorithm >> 6;
       for (int t = 0; t < joint.Length; t += k) {
 	double pt = joint.Skip(t).Take(k).Sum();
-	before += joint[t + s];
 	r[i].entropy += pt > 0 ? pt / all * h(joint[t + s] / pt) : 0;
+	change += pt > 0 ? pt / all * Math.Pow(Math.Abs(joint[t + s] / pt - before), power) : 0;
       }
-      r[i].strength = h(before / all) - r[i].entropy;
+      r[i].strength = power > 0 ? change : h(before) - r[i].entropy;
     }
     Array.Sort(r);
     return r;
