@@ -18,10 +18,9 @@ public partial class DiagNetwork : IDisposable {
   
   public virtual void Dispose() {
     unsafe {
-      DIAG_network* backup = diagnet;
-      if (backup != null) {
-	DIAG_network.Destruct(backup);
-	NativeHeap.Delete(backup);
+      if (diagnet != null) {
+	DIAG_network.Destruct(diagnet);
+	NativeHeap.Delete(diagnet);
       }
       diagnet = null;
     }

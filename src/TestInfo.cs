@@ -4,8 +4,7 @@ using System.Runtime.CompilerServices;
 namespace Smile {
 public partial struct TestInfo : IComparable {
   private int GetCompareCategory() {
-    bool isnan = Double.IsNaN(strength);
-    if (isnan) {
+    if (Double.IsNaN(strength)) {
       return 3;
     }
     if (DiagNetwork.NotAvailable == strength) {

@@ -79,7 +79,7 @@ namespace Smile
       finally
       {
         if (!constructed)
-          Module.delete((void*)memory);
+          Module.delete(memory);
       }
       net = created;
     }
@@ -115,11 +115,11 @@ namespace Smile
       return new NodeEnumerator(this.net);
     }
     // Algorithm for inference in Bayesian networks.
-    public unsafe Network.BayesianAlgorithmType BayesianAlgorithm
+    public unsafe BayesianAlgorithmType BayesianAlgorithm
     {
       get
       {
-        return (Network.BayesianAlgorithmType)((*(int*)((IntPtr)((void*)this.net) + 172)));
+        return (BayesianAlgorithmType)((*(int*)((IntPtr)this.net + 172)));
       }
       set
       {
@@ -127,11 +127,11 @@ namespace Smile
       }
     }
     // Algorithm for inference in influence diagrams.
-    public unsafe Network.InfluenceDiagramAlgorithmType InfluenceDiagramAlgorithm
+    public unsafe InfluenceDiagramAlgorithmType InfluenceDiagramAlgorithm
     {
       get
       {
-        return (Network.InfluenceDiagramAlgorithmType)((*(int*)((IntPtr)((void*)this.net) + 176)));
+        return (InfluenceDiagramAlgorithmType)((*(int*)((IntPtr)this.net + 176)));
       }
       set
       {
@@ -187,11 +187,7 @@ namespace Smile
     // Network update.
     public unsafe bool UpdateBeliefs()
     {
-      int value = Module.DSL_network_updateBeliefs(net);
-      bool ret = false;
-      if (0 == value)
-	ret = true;
-      return ret;
+      return 0 == Module.DSL_network_updateBeliefs(net);
     }
     public unsafe UserProperty[] GetUserProperties()
     {
@@ -519,7 +515,7 @@ namespace Smile
     }
     public unsafe NoisyAdderFunction GetNoisyAdderFunction(int nodeHandle)
     {
-      return (Network.NoisyAdderFunction)(*(int*)((IntPtr)GetNoisyAdderDef(nodeHandle) + 424));
+      return (NoisyAdderFunction)(*(int*)((IntPtr)GetNoisyAdderDef(nodeHandle) + 424));
     }
     // Sets noisy-adder function.
     public void SetNoisyAdderFunction(string nodeId, NoisyAdderFunction function)
@@ -930,12 +926,12 @@ namespace Smile
     public unsafe void SetNodePosition(sbyte *nodeId, Rectangle rect)
     {
       SetNodePosition(ValidateNodeId(new string(nodeId)),
-        (int)rect.X, (int)rect.Y, (int)rect.Width, (int)rect.Height);
+        rect.X, rect.Y, rect.Width, rect.Height);
     }
     public void SetNodePosition(int nodeHandle, Rectangle rect)
     {
       SetNodePosition(nodeHandle, 
-        (int)rect.X, (int)rect.Y, (int)rect.Width, (int)rect.Height);
+        rect.X, rect.Y, rect.Width, rect.Height);
     }
     public void SetNodePosition(string nodeId, int x, int y, int width, int height)
     {
@@ -984,33 +980,27 @@ namespace Smile
     }
     public void SetNodeBgColor(string nodeId, Color color)
     {
-      Color color1 = color;
-      SetNodeBgColor(ValidateNodeId(nodeId), color1);
+      SetNodeBgColor(ValidateNodeId(nodeId), color);
     }
     public unsafe void SetNodeBgColor(int nodeHandle, Color color)
     {
-      Color color1 = color;
-      _SetScrInfoColor(nodeHandle, (int *)(12 + 20), color1);
+      _SetScrInfoColor(nodeHandle, (int *)(12 + 20), color);
     }
     public void SetNodeTextColor(string nodeId, Color color)
     {	
-      Color color1 = color;
-      SetNodeTextColor(ValidateNodeId(nodeId), color1);
+      SetNodeTextColor(ValidateNodeId(nodeId), color);
     }
     public unsafe void SetNodeTextColor(int nodeHandle, Color color)
     {
-      Color color1 = color;
-      _SetScrInfoColor(nodeHandle, (int *)(24 + 20), color1);
+      _SetScrInfoColor(nodeHandle, (int *)(24 + 20), color);
     }
     public void SetNodeBorderColor(string nodeId, Color color)
     {
-      Color color1 = color;
-      SetNodeBorderColor(ValidateNodeId(nodeId), color1);
+      SetNodeBorderColor(ValidateNodeId(nodeId), color);
     }
     public unsafe void SetNodeBorderColor(int nodeHandle, Color color)
     {
-      Color color1 = color;
-      _SetScrInfoColor(nodeHandle, (int *)(32 + 20), color1);
+      _SetScrInfoColor(nodeHandle, (int *)(32 + 20), color);
     }
     public void SetNodeBorderWidth(string nodeId, int width)
     {
@@ -1294,13 +1284,12 @@ namespace Smile
     }
     internal unsafe Color _GetScrInfoColor(int nodeHandle, int *clrPtr)
     {
-      uint colorValue = (uint)(*(_NodeScrInfoRef(nodeHandle, clrPtr)));
+      uint colorValue = (uint)*_NodeScrInfoRef(nodeHandle, clrPtr);
       return Color.FromArgb((byte)colorValue, (byte)(colorValue >> 8), (byte)(colorValue >> 0x10));
     }
     internal unsafe void _SetScrInfoColor(int nodeHandle, int *clrPtr, Color color)
     {
-      uint colorValue = ((((uint)(color.B)) << 8) | ((uint)(color.G))) << 8 | (((uint)(color.R)));
-      *(_NodeScrInfoRef(nodeHandle, clrPtr)) = (int)colorValue;
+      *_NodeScrInfoRef(nodeHandle, clrPtr) = color.B << 16 | color.G << 8 | color.R;
     }
     internal unsafe DSL_extraDefinition *GetExtraDef(int nodeHandle)
     {
