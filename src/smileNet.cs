@@ -119,7 +119,7 @@ namespace Smile
     {
       get
       {
-        return (BayesianAlgorithmType)((*(int*)((IntPtr)this.net + 172)));
+        return (BayesianAlgorithmType)this.net->bayesianAlgorithm;
       }
       set
       {
@@ -131,7 +131,7 @@ namespace Smile
     {
       get
       {
-        return (InfluenceDiagramAlgorithmType)((*(int*)((IntPtr)this.net + 176)));
+        return (InfluenceDiagramAlgorithmType)this.net->idAlgorithm;
       }
       set
       {
@@ -143,7 +143,7 @@ namespace Smile
     {
       get
       {
-	return new string((sbyte*)((*(int*)((IntPtr)Module.DSL_network_GetNetworkHeader(net) + 8))));
+	return new string((sbyte*)Module.DSL_network_GetNetworkHeader(net)->id);
       }
     }
     // Network name.
@@ -151,7 +151,7 @@ namespace Smile
     {
       get
       {
-	return new string((sbyte*)((*(int*)((IntPtr)Module.DSL_network_GetNetworkHeader(net) + 12))));
+	return new string((sbyte*)Module.DSL_network_GetNetworkHeader(net)->name);
       }
     }
     // Network description.
@@ -159,7 +159,7 @@ namespace Smile
     {
       get
       {
-	return new string((sbyte*)((*(int*)((IntPtr)Module.DSL_network_GetNetworkHeader(net) + 16))));
+	return new string((sbyte*)Module.DSL_network_GetNetworkHeader(net)->description);
       }
     }
     // Number of nodes in the network.
@@ -167,7 +167,7 @@ namespace Smile
     {
       get
       {
-	return *(int*)((IntPtr)net + 156);
+	return net->nodeCount;
       }
     }
     
@@ -191,12 +191,12 @@ namespace Smile
     }
     public unsafe UserProperty[] GetUserProperties()
     {
-      DSL_userProperties *props = (DSL_userProperties *)((IntPtr)net + 28);
+      DSL_userProperties *props = &net->props;
       return Module.SWIG_propsToArray(props);
     }
     public unsafe void SetUserProperties(UserProperty[] props)
     {
-      DSL_userProperties *propsPtr = (DSL_userProperties *)((IntPtr)net + 28);
+      DSL_userProperties *propsPtr = &net->props;
       Module.SWIG_arrayToProps(props, propsPtr);
     }
     // Returns the handle of the first node in the network.
@@ -385,7 +385,7 @@ namespace Smile
     public unsafe UserProperty[] GetNodeUserProperties(int handle)
     {
       DSL_node *node = ValidateNodeHandle(handle);
-      DSL_userProperties *props = (DSL_userProperties *)((IntPtr)(*(int *)((IntPtr)node + 8)) + 88);
+      DSL_userProperties *props = &((DSL_nodeInfo *)node->info)->props;
       return Module.SWIG_propsToArray(props);
     }
     // Sets all the user properties for the node.
@@ -396,7 +396,7 @@ namespace Smile
     public unsafe void SetNodeUserProperties(int handle, UserProperty[] props)
     {
       DSL_node* node = ValidateNodeHandle(handle);
-      DSL_userProperties* nodeProps = (DSL_userProperties*)((IntPtr)(*(int *)((IntPtr)node + 8)) + 88);
+      DSL_userProperties* nodeProps = &((DSL_nodeInfo*)node->info)->props;
       Module.SWIG_arrayToProps(props, nodeProps);
     }
     // Returns the node description.
@@ -425,7 +425,7 @@ namespace Smile
     public unsafe DocItemInfo[] GetNodeDocumentation(int nodeHandle)
     {
       DSL_node* nodePtr = ValidateNodeHandle(nodeHandle);
-      DSL_stringArray* documentation = (DSL_stringArray*)((IntPtr)(*(int*)((IntPtr)nodePtr + 8)) + 148);
+      DSL_stringArray* documentation = &((DSL_nodeInfo*)nodePtr->info)->docs;
       return Module.SWIG_descArrayToSmile(documentation);
     }
     // Sets the node documentation.
@@ -436,7 +436,7 @@ namespace Smile
     public unsafe void SetNodeDocumentation(int nodeHandle, DocItemInfo[] documentation)
     {
       DSL_node* nodePtr = ValidateNodeHandle(nodeHandle);
-      DSL_stringArray* nodeDocs = (DSL_stringArray*)((IntPtr)(*(int*)((IntPtr)nodePtr + 8)) + 148);
+      DSL_stringArray* nodeDocs = &((DSL_nodeInfo*)nodePtr->info)->docs;
       Module.SWIG_smileDocsToDesc(documentation, nodeDocs);
     }
     // Returns node definition.
@@ -515,7 +515,7 @@ namespace Smile
     }
     public unsafe NoisyAdderFunction GetNoisyAdderFunction(int nodeHandle)
     {
-      return (NoisyAdderFunction)(*(int*)((IntPtr)GetNoisyAdderDef(nodeHandle) + 424));
+      return (NoisyAdderFunction)GetNoisyAdderDef(nodeHandle)->function;
     }
     // Sets noisy-adder function.
     public void SetNoisyAdderFunction(string nodeId, NoisyAdderFunction function)
@@ -534,7 +534,7 @@ namespace Smile
     }
     public unsafe int GetNoisyDistinguishedOutcome(int nodeHandle)
     {
-      return *(int*)((IntPtr)GetNoisyAdderDef(nodeHandle) + 328);
+      return GetNoisyAdderDef(nodeHandle)->distinguished;
     }
     public string GetNoisyDistinguishedOutcomeId(string nodeId)
     {
@@ -692,8 +692,8 @@ namespace Smile
     public unsafe int[] GetValueIndexingParents(int nodeHandle)
     {
       DSL_node* node = ValidateNodeHandle(nodeHandle);
-      DSL_nodeValue* nodeValue = (DSL_nodeValue*)(*(int*)((IntPtr)node + 16));
-      DSL_intArray* parents = (DSL_intArray*)((IntPtr)nodeValue + 20);
+      DSL_nodeValue* nodeValue = (DSL_nodeValue*)node->value;
+      DSL_intArray* parents = &nodeValue->indexing;
       return Module.SWIG_arrayToInt32(parents);
     }
     // Returns the IDs of nodes indexing node value.
@@ -704,8 +704,8 @@ namespace Smile
     public unsafe string[] GetValueIndexingParentIds(int nodeHandle)
     {
       DSL_node* nodePtr = ValidateNodeHandle(nodeHandle);
-      DSL_nodeValue* nodeValue = (DSL_nodeValue*)(*(int*)((IntPtr)nodePtr + 16));
-      DSL_intArray* parentHandles = (DSL_intArray*)((IntPtr)nodeValue + 20);
+      DSL_nodeValue* nodeValue = (DSL_nodeValue*)nodePtr->value;
+      DSL_intArray* parentHandles = &nodeValue->indexing;
       return HandlesToIds(parentHandles);
     }
     // Returns the node value.
@@ -846,7 +846,7 @@ namespace Smile
     // Checks if user has set outcome considered to be true.
     public unsafe bool IsControlled(int nodeHandle)
     {
-      int flags = *(int*)((IntPtr)ValidateBeliefVector(nodeHandle) + 16);
+      int flags = ValidateBeliefVector(nodeHandle)->flags;
       return 0 != (flags & 8) && (0 != (flags & 1) || 0 != (flags & 4));
     }
     public bool IsControlled(string nodeId)
@@ -919,7 +919,7 @@ namespace Smile
     public unsafe Rectangle GetNodePosition(int nodeHandle)
     {
       DSL_node *node = ValidateNodeHandle(nodeHandle);
-      int *rect = (int *)((IntPtr)(*(int *)((IntPtr)node + 8)) + 36);
+      int *rect = (int *)(node->info + 36);
       int width = rect[4], height = rect[5];
       return new Rectangle(rect[2] - width / 2, rect[3] - height / 2, width, height);
     }
@@ -940,7 +940,7 @@ namespace Smile
     public unsafe void SetNodePosition(int nodeHandle, int x, int y, int width, int height)
     {
       DSL_node* nodePtr = ValidateNodeHandle(nodeHandle);
-      int* rect = (int *)((IntPtr)(*(int *)((IntPtr)nodePtr + 8)) + 36);
+      int* rect = (int *)(nodePtr->info + 36);
       rect[4] = width;
       rect[5] = height;
       rect[2] = x + width / 2;
@@ -1230,8 +1230,8 @@ namespace Smile
     public unsafe int GetDefaultOutcome(int nodeHandle)
     {
       DSL_extraDefinition* def = GetExtraDef(nodeHandle);
-      if (0 != *(byte*)((IntPtr)def + 214))
-        return *(int*)((IntPtr)def + 60);
+      if (0 != def->hasDefault)
+        return def->defaultOutcome;
       else 
         return -1;
     }
@@ -1280,7 +1280,7 @@ namespace Smile
     internal unsafe int *_NodeScrInfoRef(int nodeHandle, int *clrPtr)
     {
       DSL_node *node = ValidateNodeHandle(nodeHandle);
-      return (int *)((IntPtr)clrPtr + (*(int *)((IntPtr)node + 8) + 28));
+      return (int *)((IntPtr)clrPtr + (node->info + 28));
     }
     internal unsafe Color _GetScrInfoColor(int nodeHandle, int *clrPtr)
     {
@@ -1294,7 +1294,7 @@ namespace Smile
     internal unsafe DSL_extraDefinition *GetExtraDef(int nodeHandle)
     {
       DSL_node* node = ValidateNodeHandle(nodeHandle);
-      return (DSL_extraDefinition *)(*(int *)((IntPtr)node + 24));
+      return (DSL_extraDefinition *)node->extra;
     }
     // Returns the handle of the node with the given ID.
     internal unsafe int ValidateNodeId(string nodeId)
