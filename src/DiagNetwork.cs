@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 
 namespace Smile {
 public partial class DiagNetwork : IDisposable {
@@ -55,13 +54,11 @@ public partial class DiagNetwork : IDisposable {
   }
   
   public bool DSep {
-    [return: MarshalAs(UnmanagedType.U1)]
     get {
       unsafe {
 	return diagnet->DSep;
       }
     }
-    [param: MarshalAs(UnmanagedType.U1)]
     set {
       unsafe {
 	diagnet->DSep = value;
@@ -138,7 +135,6 @@ public partial class DiagNetwork : IDisposable {
     }
   }
   
-  [return: MarshalAs(UnmanagedType.U1)]
   public bool MandatoriesInstantiated() {
     unsafe {
       return DIAG_network.mandatoriesInstantiated(diagnet);
@@ -187,9 +183,6 @@ public partial class DiagNetwork : IDisposable {
   }
   
   public class Results {
-    public Results() {
-    }
-    
     public TestInfo[] testInfo;
     
     public FaultInfo[] faultInfo;

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 
 namespace Smile {
 public partial struct FaultInfo : IComparable {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Runtime.InteropServices;
 
 namespace Smile {
 internal class NodeEnumerator : IEnumerator {
@@ -13,7 +12,6 @@ internal class NodeEnumerator : IEnumerator {
     current = -1;
   }
   
-  [return: MarshalAs(UnmanagedType.U1)]
   bool IEnumerator.MoveNext() {
     unsafe {
       if (current == -1) {

@@ -5,7 +5,6 @@ namespace Smile
   using System.Collections.Generic;
   using System.Linq;
   using System.Drawing;
-  using System.Runtime.InteropServices;
 
   public partial class Network : IDisposable, ICloneable, IEnumerable
   {
@@ -725,11 +724,11 @@ namespace Smile
       Module.DSL_network_clearAllTargets(net);
     }
     // Marks the given node as (non)target.
-    public void SetTarget(string nodeId, [MarshalAs(UnmanagedType.U1)] bool target)
+    public void SetTarget(string nodeId, bool target)
     {
       SetTarget(ValidateNodeId(nodeId), target);
     }
-    public unsafe void SetTarget(int nodeHandle, [MarshalAs(UnmanagedType.U1)] bool target)
+    public unsafe void SetTarget(int nodeHandle, bool target)
     {
       ValidateNodeHandle(nodeHandle)->target = target ? 1 : 0;
       DSL_network.invalidate(net);
@@ -1205,19 +1204,19 @@ namespace Smile
       ValidateOutcomeIndex(nodeHandle, outcomeIndex);
       return 0 != Module.DSL_extraDefinition_getFaultState(def, outcomeIndex);
     }
-    public void SetFaultOutcome(string nodeId, string outcomeId, [MarshalAs(UnmanagedType.U1)] bool fault)
+    public void SetFaultOutcome(string nodeId, string outcomeId, bool fault)
     {
       SetFaultOutcome(ValidateNodeId(nodeId), outcomeId, fault);
     }
-    public void SetFaultOutcome(int nodeHandle, string outcomeId, [MarshalAs(UnmanagedType.U1)] bool fault)
+    public void SetFaultOutcome(int nodeHandle, string outcomeId, bool fault)
     {
       SetFaultOutcome(nodeHandle, ValidateOutcomeId(nodeHandle, outcomeId), fault);
     }
-    public void SetFaultOutcome(string nodeId, int outcomeIndex, [MarshalAs(UnmanagedType.U1)] bool fault)
+    public void SetFaultOutcome(string nodeId, int outcomeIndex, bool fault)
     {
       SetFaultOutcome(ValidateNodeId(nodeId), outcomeIndex, fault);
     }
-    public unsafe void SetFaultOutcome(int nodeHandle, int outcomeIndex, [MarshalAs(UnmanagedType.U1)] bool fault)
+    public unsafe void SetFaultOutcome(int nodeHandle, int outcomeIndex, bool fault)
     {
       DSL_extraDefinition* def = GetExtraDef(nodeHandle);
       ValidateOutcomeIndex(nodeHandle, outcomeIndex);
