@@ -624,9 +624,9 @@ namespace Smile
     {
       SetNoisyParentDistinguishedOutcome(nodeHandle, ValidateParentId(nodeHandle, parentId), parentOutcomeIndex);
     }
-    public void SetNoisyParentDistinguishedOutcome(string nodeHandle, int parentIndex, int parentOutcomeIndex)
+    public void SetNoisyParentDistinguishedOutcome(string nodeId, int parentIndex, int parentOutcomeIndex)
     {
-      SetNoisyParentDistinguishedOutcome(ValidateNodeId(nodeHandle), parentIndex, parentOutcomeIndex);
+      SetNoisyParentDistinguishedOutcome(ValidateNodeId(nodeId), parentIndex, parentOutcomeIndex);
     }
     public unsafe void SetNoisyParentDistinguishedOutcome(int nodeHandle, int parentIndex, int parentOutcomeIndex)
     {
@@ -951,7 +951,7 @@ namespace Smile
     }
     public unsafe Color GetNodeBgColor(int nodeHandle)
     {
-      return _GetScrInfoColor(nodeHandle, (int *)(12 + 20));
+      return _GetScrInfoColor(nodeHandle, 12 + 20);
     }
     public Color GetNodeTextColor(string nodeId)
     {
@@ -959,7 +959,7 @@ namespace Smile
     }
     public unsafe Color GetNodeTextColor(int nodeHandle)
     {
-      return _GetScrInfoColor(nodeHandle, (int *)(24 + 20));
+      return _GetScrInfoColor(nodeHandle, 24 + 20);
     }
     public Color GetNodeBorderColor(string nodeId)
     {
@@ -967,7 +967,7 @@ namespace Smile
     }
     public unsafe Color GetNodeBorderColor(int nodeHandle)
     {
-      return _GetScrInfoColor(nodeHandle, (int *)(32 + 20));
+      return _GetScrInfoColor(nodeHandle, 32 + 20);
     }
     public int GetNodeBorderWidth(string nodeId)
     {
@@ -975,7 +975,7 @@ namespace Smile
     }
     public unsafe int GetNodeBorderWidth(int nodeHandle)
     {
-      return *_NodeScrInfoRef(nodeHandle, (int *)(48));
+      return *_NodeScrInfoRef(nodeHandle, 48);
     }
     public void SetNodeBgColor(string nodeId, Color color)
     {
@@ -983,7 +983,7 @@ namespace Smile
     }
     public unsafe void SetNodeBgColor(int nodeHandle, Color color)
     {
-      _SetScrInfoColor(nodeHandle, (int *)(12 + 20), color);
+      _SetScrInfoColor(nodeHandle, 12 + 20, color);
     }
     public void SetNodeTextColor(string nodeId, Color color)
     {	
@@ -991,7 +991,7 @@ namespace Smile
     }
     public unsafe void SetNodeTextColor(int nodeHandle, Color color)
     {
-      _SetScrInfoColor(nodeHandle, (int *)(24 + 20), color);
+      _SetScrInfoColor(nodeHandle, 24 + 20, color);
     }
     public void SetNodeBorderColor(string nodeId, Color color)
     {
@@ -999,7 +999,7 @@ namespace Smile
     }
     public unsafe void SetNodeBorderColor(int nodeHandle, Color color)
     {
-      _SetScrInfoColor(nodeHandle, (int *)(32 + 20), color);
+      _SetScrInfoColor(nodeHandle, 32 + 20, color);
     }
     public void SetNodeBorderWidth(string nodeId, int width)
     {
@@ -1007,7 +1007,7 @@ namespace Smile
     }
     public unsafe void SetNodeBorderWidth(int nodeHandle, int width)
     {
-      *_NodeScrInfoRef(nodeHandle, (int *)(48)) = width;
+      *_NodeScrInfoRef(nodeHandle, 48) = width;
     }
     public NodeDiagType GetNodeDiagType(string nodeId)
     {
@@ -1240,9 +1240,9 @@ namespace Smile
     }
     public string GetDefaultOutcomeId(int nodeHandle)
     {
-      int stateHandle = GetDefaultOutcome(nodeHandle);
-      if (0 <= stateHandle)
-        return GetOutcomeId(nodeHandle, stateHandle);
+      int outcomeIndex = GetDefaultOutcome(nodeHandle);
+      if (0 <= outcomeIndex)
+        return GetOutcomeId(nodeHandle, outcomeIndex);
       else
         return null;
     }
@@ -1276,19 +1276,19 @@ namespace Smile
     {
       return net;
     }
-    internal unsafe int *_NodeScrInfoRef(int nodeHandle, int *clrPtr)
+    internal unsafe int *_NodeScrInfoRef(int nodeHandle, int offset)
     {
       DSL_node *node = ValidateNodeHandle(nodeHandle);
-      return (int *)((IntPtr)clrPtr + (node->info + 28));
+      return (int *)(node->info + 28 + offset);
     }
-    internal unsafe Color _GetScrInfoColor(int nodeHandle, int *clrPtr)
+    internal unsafe Color _GetScrInfoColor(int nodeHandle, int offset)
     {
-      uint colorValue = (uint)*_NodeScrInfoRef(nodeHandle, clrPtr);
+      uint colorValue = (uint)*_NodeScrInfoRef(nodeHandle, offset);
       return Color.FromArgb((byte)colorValue, (byte)(colorValue >> 8), (byte)(colorValue >> 0x10));
     }
-    internal unsafe void _SetScrInfoColor(int nodeHandle, int *clrPtr, Color color)
+    internal unsafe void _SetScrInfoColor(int nodeHandle, int offset, Color color)
     {
-      *_NodeScrInfoRef(nodeHandle, clrPtr) = color.B << 16 | color.G << 8 | color.R;
+      *_NodeScrInfoRef(nodeHandle, offset) = color.B << 16 | color.G << 8 | color.R;
     }
     internal unsafe DSL_extraDefinition *GetExtraDef(int nodeHandle)
     {
