@@ -95,6 +95,7 @@ internal unsafe struct DIAG_network {
     int[] tests = DSL_intArray.toEA(&d->unperformed.pastedArray);
     TestInfo[] r = new TestInfo[tests.Length];
     DSL_model m = new DSL_model(net, null, -1, null);
+    int power = d->multiFaultAlgorithm >> 6;
     Func<double, double> h = p => p <= 0 || p >= 1 ? 0 : -p * Math.Log(p, 2) - (1 - p) * Math.Log(1 - p, 2);
     for (int i = 0; i < tests.Length; i++) {
       r[i].nodeHandle = tests[i];
@@ -109,7 +110,6 @@ internal unsafe struct DIAG_network {
       }
       double[] joint = m.query(m.factors(x => true, -1), new[] { tests[i], n }).p;
       double all = joint.Sum(), before = joint.Where((p, j) => j % k == s).Sum() / all, change = 0;
-      int power = d->multiFaultAlgorithm >> 6;
       for (int t = 0; t < joint.Length; t += k) {
 	double pt = joint.Skip(t).Take(k).Sum();
 	r[i].entropy += pt > 0 ? pt / all * h(joint[t + s] / pt) : 0;
